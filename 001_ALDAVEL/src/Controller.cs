@@ -22,7 +22,6 @@ using ALDAVEL.custom_Controls;
 using ALDAVEL.LIVE_Data.Live_Data_Models;
 using ALDAVEL.Objects;
 using ALDAVEL.UserControls;
-using ALDAVEL.Subwindows;
 using ALDAVEL.XML_Window_Models;
 using System.Xml;
 using System.Xml.Serialization;
@@ -623,7 +622,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is ScatterPlot)
                 {
                     ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                    scatterPlot.LineVisibility = ScatterPlot.LineVisibility_type.DEFAULT;
+                    scatterPlot.LineVisibility = ScatterPlot.LineVisibilities.Default;
                 }
             };
             ScatterLineVisibility_Visible.Click += (s, e) =>
@@ -631,7 +630,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is ScatterPlot)
                 {
                     ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                    scatterPlot.LineVisibility = ScatterPlot.LineVisibility_type.VISIBLE;
+                    scatterPlot.LineVisibility = ScatterPlot.LineVisibilities.Visible;
                 }
             };
             ScatterLineVisibility_Invisible.Click += (s, e) =>
@@ -639,7 +638,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is ScatterPlot)
                 {
                     ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                    scatterPlot.LineVisibility = ScatterPlot.LineVisibility_type.INVISIBLE;
+                    scatterPlot.LineVisibility = ScatterPlot.LineVisibilities.Invisible;
                 }
             };
             ScatterplotLineVisibility.Items.Add(ScatterLineVisibility_Default);
@@ -659,7 +658,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.ShowSelectedSignalsYAxes = LightningChartTest.LineVisibility_type.DEFAULT;
+                    plotWindow.ShowSelectedSignalsYAxes = BoolState.DEFAULT;
                 }
             };
             PlotWindow_SelectedAxisVisibility_TRUE.Click += (s, e) =>
@@ -667,7 +666,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.ShowSelectedSignalsYAxes = LightningChartTest.LineVisibility_type.VISIBLE;
+                    plotWindow.ShowSelectedSignalsYAxes = BoolState.TRUE;
                 }
             };
             PlotWindow_SelectedAxisVisibility_FALSE.Click += (s, e) =>
@@ -675,7 +674,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.ShowSelectedSignalsYAxes = LightningChartTest.LineVisibility_type.INVISIBLE;
+                    plotWindow.ShowSelectedSignalsYAxes = BoolState.FALSE;
                 }
             };
             PlotWindow_SelectedAxisVisibility_item.Items.Add(PlotWindow_SelectedAxisVisibility_DEFAULT);
@@ -692,7 +691,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.DefaultGridVisibility_Y = LightningChartTest.LineVisibility_type.DEFAULT;
+                    plotWindow.SetCustomYGridVisibility(BoolState.DEFAULT);
                 }
             };
             CustomGridVisibility_True.Click += (s, e) =>
@@ -700,7 +699,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.DefaultGridVisibility_Y = LightningChartTest.LineVisibility_type.VISIBLE;
+                    plotWindow.SetCustomYGridVisibility(BoolState.TRUE);
                 }
             };
             CustomGridVisibility_False.Click += (s, e) =>
@@ -708,7 +707,7 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.DefaultGridVisibility_Y = LightningChartTest.LineVisibility_type.INVISIBLE;
+                    plotWindow.SetCustomYGridVisibility(BoolState.FALSE);
                 }
             };
 
@@ -730,12 +729,12 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.DefaultGridVisibility_X = LightningChartTest.LineVisibility_type.DEFAULT;
+                    plotWindow.DefaultGridVisibility_X = BoolState.DEFAULT;
                 }
                 else if(menu.PlacementTarget is ScatterPlot)
                 {
                     ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                    scatterPlot.DefaultGridVisibility_X = ScatterPlot.LineVisibility_type.DEFAULT;
+                    scatterPlot.DefaultGridVisibility_X = BoolState.DEFAULT;
                 }
             };
             DefaultGridVisibilityX_True.Click += (s, e) =>
@@ -743,12 +742,12 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.DefaultGridVisibility_X = LightningChartTest.LineVisibility_type.VISIBLE;
+                    plotWindow.DefaultGridVisibility_X = BoolState.TRUE;
                 }
                 else if (menu.PlacementTarget is ScatterPlot)
                 {
                     ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                    scatterPlot.DefaultGridVisibility_X = ScatterPlot.LineVisibility_type.VISIBLE;
+                    scatterPlot.DefaultGridVisibility_X = BoolState.TRUE;
                 }
             };
             DefaultGridVisibilityX_False.Click += (s, e) =>
@@ -756,12 +755,12 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.DefaultGridVisibility_X = LightningChartTest.LineVisibility_type.INVISIBLE;
+                    plotWindow.DefaultGridVisibility_X = BoolState.FALSE;
                 }
                 else if (menu.PlacementTarget is ScatterPlot)
                 {
                     ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                    scatterPlot.DefaultGridVisibility_X = ScatterPlot.LineVisibility_type.INVISIBLE;
+                    scatterPlot.DefaultGridVisibility_X = BoolState.FALSE;
                 }
             };
             DefaultGridVisibilityX.Items.Add(DefaultGridVisibilityX_Default);
@@ -780,12 +779,12 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.DefaultGridVisibility_Y = LightningChartTest.LineVisibility_type.DEFAULT;
+                    plotWindow.DefaultGridVisibility_Y = BoolState.DEFAULT;
                 }
                 else if (menu.PlacementTarget is ScatterPlot)
                 {
                     ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                    scatterPlot.DefaultGridVisibility_Y = ScatterPlot.LineVisibility_type.DEFAULT;
+                    scatterPlot.DefaultGridVisibility_Y = BoolState.DEFAULT;
                 }
             };
             DefaultGridVisibilityY_True.Click += (s, e) =>
@@ -793,12 +792,12 @@ namespace ALDAVEL
                 if (menu.PlacementTarget is LightningChartTest)
                 {
                     LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                    plotWindow.DefaultGridVisibility_Y = LightningChartTest.LineVisibility_type.VISIBLE;
+                    plotWindow.DefaultGridVisibility_Y = BoolState.TRUE;
                 }
                 else if (menu.PlacementTarget is ScatterPlot)
                 {
                     ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                    scatterPlot.DefaultGridVisibility_Y = ScatterPlot.LineVisibility_type.VISIBLE;
+                    scatterPlot.DefaultGridVisibility_Y = BoolState.TRUE;
                 }
             };
             DefaultGridVisibilityY_False.Click += (s, e) =>
@@ -806,12 +805,12 @@ namespace ALDAVEL
                     if (menu.PlacementTarget is LightningChartTest)
                     {
                         LightningChartTest plotWindow = menu.PlacementTarget as LightningChartTest;
-                        plotWindow.DefaultGridVisibility_Y = LightningChartTest.LineVisibility_type.INVISIBLE;
+                        plotWindow.DefaultGridVisibility_Y = BoolState.FALSE;
                     }
                     else if (menu.PlacementTarget is ScatterPlot)
                     {
                         ScatterPlot scatterPlot = menu.PlacementTarget as ScatterPlot;
-                        scatterPlot.DefaultGridVisibility_Y = ScatterPlot.LineVisibility_type.INVISIBLE;
+                        scatterPlot.DefaultGridVisibility_Y = BoolState.FALSE;
                     }
                 };
             DefaultGridVisibilityY.Items.Add(DefaultGridVisibilityY_Default);
@@ -846,17 +845,17 @@ namespace ALDAVEL
                       //Set the current checked item
                       switch (scatterplot.LineVisibility)
                       {
-                          case ScatterPlot.LineVisibility_type.DEFAULT:
+                          case ScatterPlot.LineVisibilities.Default:
                               ScatterLineVisibility_Default.IsChecked = true;
                               ScatterLineVisibility_Visible.IsChecked = false;
                               ScatterLineVisibility_Invisible.IsChecked = false;
                               break;
-                          case ScatterPlot.LineVisibility_type.VISIBLE:
+                          case ScatterPlot.LineVisibilities.Visible:
                               ScatterLineVisibility_Default.IsChecked = false;
                               ScatterLineVisibility_Visible.IsChecked = true;
                               ScatterLineVisibility_Invisible.IsChecked = false;
                               break;
-                          case ScatterPlot.LineVisibility_type.INVISIBLE:
+                          case ScatterPlot.LineVisibilities.Invisible:
                               ScatterLineVisibility_Default.IsChecked = false;
                               ScatterLineVisibility_Visible.IsChecked = false;
                               ScatterLineVisibility_Invisible.IsChecked = true;
@@ -868,7 +867,7 @@ namespace ALDAVEL
                       ValueDisplay display = menu.PlacementTarget as ValueDisplay;
                       // A value display with no signals gets an empty menu.
                       if (display.Signals.Count == 0) menu.Items.Clear();
-                      display.SetBackgroundBrush();
+                      display.BackgroundBrush = display.BackgroundBrush;
                   }
               };
             dockingManager.AnchorableContextMenu = menu;
@@ -2874,9 +2873,9 @@ namespace ALDAVEL
                     // Gear is shown with format "0", that is as a whole number.
                     if (model.DisplayGearV1.Format != "0") model.DisplayGearV1.Format = "0";
                     string value = model.DisplayGearV1.CurrentValue;
-                    Model.Player.setGearNumber(value);
+                    Model.Player.setGearNumber(value, 1);
                 }
-                else Model.Player.setGearNumber("");
+                else Model.Player.setGearNumber("", 1);
 
                 if (twinVideoMode && model.DisplayGearV2 != null && model.DisplayGearV2.Values != null)
                 {
@@ -2896,11 +2895,11 @@ namespace ALDAVEL
                     if (currentIndex > 0)
                     {
                         float value = model.DisplaySpeedV1.Values[currentIndex];
-                        Model.Player.setSpeed((int)value);
+                        Model.Player.setSpeed((int)value, 1);
                     }
-                    else Model.Player.setSpeed(0);
+                    else Model.Player.setSpeed(0, 1);
                 }
-                else Model.Player.setSpeed(0);
+                else Model.Player.setSpeed(0, 1);
 
                 if (twinVideoMode && model.DisplaySpeedV2 != null && model.DisplaySpeedV2.Values != null)
                 {
@@ -2921,11 +2920,11 @@ namespace ALDAVEL
                     if (currentIndex > 0)
                     {
                         float value = model.DisplayEngineSpeedV1.Values[currentIndex];
-                        Model.Player.setEnginespeed(value);
+                        Model.Player.setEnginespeed(value, 1);
                     }
-                    else Model.Player.setEnginespeed(0);
+                    else Model.Player.setEnginespeed(0, 1);
                 }
-                else Model.Player.setEnginespeed(0);
+                else Model.Player.setEnginespeed(0, 1);
 
                 if (twinVideoMode && model.DisplayEngineSpeedV2 != null && model.DisplayEngineSpeedV2.Values != null)
                 {
@@ -2947,12 +2946,12 @@ namespace ALDAVEL
                     if (currentIndex > 0)
                     {
                         float value = model.DisplayThrottleV1.Values[currentIndex];
-                        Model.Player.setAccelValue((int)value);
+                        Model.Player.setAccelValue((int)value, 1);
 
                     }
-                    else Model.Player.setAccelValue(0);
+                    else Model.Player.setAccelValue(0, 1);
                 }
-                else Model.Player.setAccelValue(0);
+                else Model.Player.setAccelValue(0, 1);
 
                 if (twinVideoMode && model.DisplayThrottleV2 != null && model.DisplayThrottleV2.Values != null)
                 {
@@ -2974,12 +2973,12 @@ namespace ALDAVEL
                     if (currentIndex > 0)
                     {
                         float value = model.DisplayBreakV1.Values[currentIndex];
-                        Model.Player.setBrakePressure(value);
+                        Model.Player.setBrakePressure(value, 1);
 
                     }
-                    else Model.Player.setBrakePressure(0);
+                    else Model.Player.setBrakePressure(0, 1);
                 }
-                else Model.Player.setBrakePressure(0);
+                else Model.Player.setBrakePressure(0, 1);
 
                 if (twinVideoMode && model.DisplayBreakV2 != null && model.DisplayBreakV2.Values != null)
                 {
@@ -3002,12 +3001,12 @@ namespace ALDAVEL
                     {
 
                         float value = model.DisplayAccelXV1.Values[currentIndex];
-                        Model.Player.setAx(value);
+                        Model.Player.setAx(value, 1);
 
                     }
-                    else Model.Player.setAx(0);
+                    else Model.Player.setAx(0, 1);
                 }
-                else Model.Player.setAx(0);
+                else Model.Player.setAx(0, 1);
 
                 if (model.DisplayAccelXV2 != null && model.DisplayAccelXV2.Values != null)
                 {
@@ -3029,11 +3028,11 @@ namespace ALDAVEL
                     if (currentIndex > 0)
                     {
                         float value = model.DisplayAccelYV1.Values[currentIndex];
-                        Model.Player.setAy(value);
+                        Model.Player.setAy(value, 1);
                     }
-                    else Model.Player.setAy(0);
+                    else Model.Player.setAy(0, 1);
                 }
-                else Model.Player.setAy(0);
+                else Model.Player.setAy(0, 1);
 
                 if (twinVideoMode && model.DisplayAccelYV2 != null && model.DisplayAccelYV2.Values != null)
                 {
@@ -3061,12 +3060,12 @@ namespace ALDAVEL
                             laptimeLap = model.LapsV1[currentIndex];
                         }
                         // Lap time is passed in hundredths. Example: 83.456 s becomes 8345.
-                        Model.Player.setLapinfo(laptimeLap, (int)(value * 100));
+                        Model.Player.setLapinfo(laptimeLap, (int)(value * 100), 1);
                     }
 
-                    else Model.Player.setLapinfo(0, 0);
+                    else Model.Player.setLapinfo(0, 0, 1);
                 }
-                else Model.Player.setLapinfo(0, 0);
+                else Model.Player.setLapinfo(0, 0, 1);
                 if (model.DisplayLapTimeV2 != null && model.DisplayLapTimeV2.Values != null)
                 {
                     int currentIndex = model.DisplayLapTimeV2.CurrentIndex;
@@ -3092,11 +3091,11 @@ namespace ALDAVEL
                     {
                         float value = model.DisplayLEDV1.Values[currentIndex];
                         // The light turns red only for a value of exactly 1.
-                        if (value == 1f) Model.Player.setLightColor("red"); else Model.Player.setLightColor("transparent");
+                        if (value == 1f) Model.Player.setLightColor("red", 1); else Model.Player.setLightColor("transparent", 1);
                     }
-                    else Model.Player.setLightColor("transparent");
+                    else Model.Player.setLightColor("transparent", 1);
                 }
-                else Model.Player.setLightColor(null);
+                else Model.Player.setLightColor(null, 1);
 
                 if (twinVideoMode && model.DisplayLEDV2 != null && model.DisplayLEDV2.Values != null)
                 {
@@ -3120,9 +3119,9 @@ namespace ALDAVEL
 
                         float valueY = model.DisplayAccelYV1.Values[currentIndexXThis];
                         float valueX = model.DisplayAccelXV1.Values[currentIndexYThis];
-                        Model.Player.setActualG(valueX, valueY);
+                        Model.Player.setActualG(valueX, valueY, 1);
                     }
-                    else Model.Player.setActualG(double.NaN, double.NaN);
+                    else Model.Player.setActualG(double.NaN, double.NaN, 1);
                 }
 
                 if (twinVideoMode && model.DisplayAccelXV2 != null && model.DisplayAccelYV2 != null && model.DisplayAccelXV2.Values != null && model.DisplayAccelYV2.Values != null)

@@ -1,7 +1,4 @@
-using ALDAVEL.ApplicationLayer;
-using ALDAVEL.ApplicationLayer.Controllers;
 using ALDAVEL.Objects;
-using ALDAVEL.PlotViewHelper;
 using System;
 using System.Collections.Generic;
 

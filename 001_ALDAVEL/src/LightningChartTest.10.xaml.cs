@@ -18,11 +18,7 @@ using Arction.Wpf.SemibindableCharting.SeriesXY;
 using Arction.Wpf.SemibindableCharting.Titles;
 using Arction.Wpf.SemibindableCharting.Views.ViewXY;
 using Newtonsoft.Json.Linq;
-using ALDAVEL.DAQ_Layer;
 using System.Windows.Markup;
-using ALDAVEL.PropertyEditor;
-using ALDAVEL.System_Classes;
-using ALDAVEL.DAQ_Layer.OfflineDAQ;
 using Microsoft.VisualBasic.FileIO;
 
 namespace ALDAVEL

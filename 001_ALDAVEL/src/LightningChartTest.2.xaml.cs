@@ -1,5 +1,4 @@
 using ALDAVEL.custom_Controls;
-using ALDAVEL.Helper_Classes;
 using Arction.Wpf.SemibindableCharting;
 using Arction.Wpf.SemibindableCharting.Axes;
 using Arction.Wpf.SemibindableCharting.SeriesXY;

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
-using TDMSReader;
 using Brush = System.Windows.Media.Brush;
 using Color = System.Windows.Media.Color;
 using ALDAVEL.Objects;

@@ -1,7 +1,5 @@
 namespace ALDAVEL
 {
-    using LightningChart_Wpf.Util;
-    using LightningChartSemibindable;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -3,7 +3,6 @@
 using Arction.Wpf.SemibindableCharting;
 using Arction.Wpf.SemibindableCharting.Axes;
 using Arction.Wpf.SemibindableCharting.Views.ViewXY;
-using Controls;
 using System;
 using System.Collections.Generic;
 #endregion
@@ -23,13 +22,11 @@ using Arction.Wpf.SemibindableCharting.Views.ViewXY;
 using Arction.Wpf.SemibindableCharting.SeriesXY;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
-using ALDAVEL.Signalprocessing;
 
 #endregion
 
 #region Usings
 
-using Controls;
 using Microsoft.Win32;
 using System.IO;
 using System.Windows.Controls.Primitives;
@@ -106,7 +103,7 @@ namespace ALDAVEL
 
                         // This converts the horizontal pixel, so it fits only the X axis. Y axes
                         // convert the vertical pixel in the loop below.
-                        void setAxisZoomRect(AxisBase axis)
+                        void setAxisZoomRect(AxisX axis)
                         {
                             axis.CoordToValue((int)e.GetPosition(_chart).X, out ZoomRectangleStart);
                             SetZoomRectangle(axis);

@@ -14,11 +14,6 @@ using System.Xml.Serialization;
 using ALDAVEL.Custom_Windows;
 using ALDAVEL.custom_Controls;
 using ALDAVEL.XML_Window_Models;
-using ALDAVEL.XML_Windows.PlotWindowXML;
-using TDMSReader;
-using TDMSReader.TDMS;
-using TKS_Plotter;
-using XMLData = ALDAVEL.XML_Windows.PlotWindowXML.XMLData;
 using Arction;
 using Arction.Wpf.SemibindableCharting;
 using Arction.Wpf.SemibindableCharting.Axes;
@@ -27,7 +22,6 @@ using Arction.Wpf.SemibindableCharting.SeriesXY;
 using Xceed.Wpf.AvalonDock.Layout;
 using Arction.Wpf.SemibindableCharting.Titles;
 using System.Windows.Media.Effects;
-using static ALDAVEL.Helper.ToolBox;
 using System.ComponentModel.Design;
 
 namespace ALDAVEL

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Media3D;
-using TDMSReader;
 using Xceed.Wpf.AvalonDock.Controls;
 using System.Linq.Expressions;
 using ALDAVEL.custom_Controls;
@@ -25,7 +24,6 @@ using System.Windows.Threading;
 using Arction.Wpf.SemibindableCharting.SeriesXY;
 using Arction.Wpf.SemibindableCharting.Titles;
 using Arction.Wpf.SemibindableCharting.Views.ViewXY;
-using ComeBackHome;
 using Check_Box = System.Windows.Controls.CheckBox;
 using Color = System.Windows.Media.Color;
 using Process = System.Diagnostics.Process;
@@ -125,7 +123,7 @@ namespace ALDAVEL
                                         // The cluster's own series type wins. The model default
                                         // applies only when the cluster is set to Default.
                                         bool stairstep = cluster.SeriesType == SeriesTypes.StairStep ||
-                                                         (cluster.SeriesType == SeriesTypes.Default &&
+                                                         (cluster.SeriesType == SeriesTypes.DEFAULT &&
                                                           model.DefaultSeriesType == SeriesTypes.StairStep);
 
                                         // Begin/EndUpdate batch the point append into a single

@@ -12,9 +12,7 @@ using Arction.Wpf.SemibindableCharting.SeriesXY;
 using Arction.Wpf.SemibindableCharting.Views.ViewXY;
 using Arction.Wpf.SemibindableCharting;
 using Arction.Wpf.SemibindableCharting.Titles;
-using ALDAVEL.custom_Controls.Legend_Control;
-using ALDAVEL.Infrastructure;
-using static ALDAVEL.A_File;
+using static ALDAVEL.custom_Controls.Legend_Control;
 using System.Configuration;
 using static ALDAVEL.Controller;
 using ALDAVEL.Properties;
@@ -38,8 +36,8 @@ namespace ALDAVEL
             Enum.TryParse(configuration.AppSettings.Settings["WarningLinePattern"].Value, out WarningLinePattern);
 
 
-            SeriesXY.ConstantLine Upper = new SeriesXY.ConstantLine();
-            SeriesXY.ConstantLine Lower = new SeriesXY.ConstantLine();
+            ConstantLine Upper = new ConstantLine();
+            ConstantLine Lower = new ConstantLine();
 
             Upper.Title.Text = Cluster.MaxWarning.ToString(Cluster.Format);
             Lower.Title.Text = Cluster.MinWarning.ToString(Cluster.Format);

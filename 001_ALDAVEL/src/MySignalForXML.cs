@@ -1,5 +1,4 @@
 using ALDAVEL.Properties;
-using ALDAVEL.SignalsSorting;
 using System.Windows;
 using System.Windows.Media;
 

@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
 using Arction.Wpf.SemibindableCharting;
 using ALDAVEL.Custom_Windows;
-using ALDAVEL.custom_Controls.ScatterPlot;
+using static ALDAVEL.custom_Controls.ScatterPlot;
 using ALDAVEL.Objects;
 using Microsoft.Win32;
 

@@ -1,9 +1,7 @@
 using ALDAVEL;
-using MathParser.org.mXparser;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using System.Management.Instrumentation;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Windows;

@@ -306,7 +306,7 @@ namespace ALDAVEL
                     Array.Copy(i, 0, functions, v.Length, i.Length);
                     Array.Copy(t, 0, functions, v.Length + i.Length, t.Length);
 
-                    Expression e = new Expression(modifiedFormula, functions);
+                    org.mariuszgromada.math.mxparser.Expression e = new org.mariuszgromada.math.mxparser.Expression(modifiedFormula, functions);
                     return e.checkSyntax();
                 }
             }

@@ -970,7 +970,7 @@ namespace ALDAVEL.CustomWindows
                     vDummyFunctions.CopyTo(functions, 0);
                     iDummyFunctions.CopyTo(functions, vDummyFunctions.Length);
                     tDummyFunctions.CopyTo(functions, vDummyFunctions.Length + iDummyFunctions.Length);
-                    Expression e = new Expression(dummyFormula, functions);
+                    org.mariuszgromada.math.mxparser.Expression e = new org.mariuszgromada.math.mxparser.Expression(dummyFormula, functions);
 
 
                     return e.checkSyntax();

@@ -88,7 +88,7 @@ namespace ALDAVEL.Custom_Windows
         private void Create_Seed_Button_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.MessageBox.Show("Please write a mail to licensing@vendor.example \nand append the file you will create now.");
-            License.CreateOriginSeed();
+            GarroTix.License.CreateOriginSeed();
         }
 
         private void About_Button_Click(object sender, RoutedEventArgs e)
@@ -108,10 +108,10 @@ namespace ALDAVEL.Custom_Windows
             // stays false.
             if (MainWindow.DemoMode)
                 return;
-            LicenseValid = License.Check();
+            LicenseValid = GarroTix.License.Check();
             if (!LicenseValid)
             {
-                DateTime expDate = License.GetExpirationDate();
+                DateTime expDate = GarroTix.License.GetExpirationDate();
                 if (!hasDongle)
                 {
                     // A default DateTime is taken to mean that no license exists at all, not an
@@ -152,7 +152,7 @@ namespace ALDAVEL.Custom_Windows
         }
         private void Get_Dongle_Expiration_Date_Button_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.MessageBox.Show("Expiration Date : " + License.GetExpirationDate().ToShortDateString());
+            System.Windows.MessageBox.Show("Expiration Date : " + GarroTix.License.GetExpirationDate().ToShortDateString());
         }
     }
 }

@@ -1,4 +1,5 @@
 using ALDAVEL.Objects;
+using ALDAVEL.custom_Controls;
 using System;
 using System.Linq;
 using System.Windows;

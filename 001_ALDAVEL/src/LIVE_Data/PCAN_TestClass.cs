@@ -8,8 +8,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using System.Text.RegularExpressions;
-using static ALDAVEL.LIVE_Data.FileHelperMethods.FileCsvHelper;
-using static ALDAVEL.LIVE_Data.Live_Data_Models;
+using ALDAVEL.LIVE_Data.Live_Data_Models;
 
 namespace ALDAVEL.LIVE_Data
 {

@@ -11,7 +11,6 @@ using System.Windows;
 //
 //
 //***************************************************************************************
-using TDMSReader;
 using System.Text.RegularExpressions;
 
 namespace ALDAVEL.Objects

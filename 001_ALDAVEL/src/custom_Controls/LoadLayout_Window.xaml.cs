@@ -1,4 +1,3 @@
-using ALDAVEL.Modules;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

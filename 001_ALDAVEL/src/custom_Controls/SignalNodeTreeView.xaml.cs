@@ -211,7 +211,7 @@ namespace ALDAVEL.custom_Controls
             if (node == null) return;
             switch (node.NodeType)
             {
-                case SignalNode.NodeTypes.Root:
+                case SignalNode.NodeTypes.Group:
 
                     // An existing root with the same name is not replaced. Its incoming children
                     // are merged one by one as definitions, so their IDs are checked against that
@@ -291,7 +291,7 @@ namespace ALDAVEL.custom_Controls
             if(node != null) 
             switch (node.NodeType)
             {
-                case SignalNode.NodeTypes.Root:
+                case SignalNode.NodeTypes.Group:
                     // A root is removed from Source only. The FilterByLast call below takes it off
                     // the display.
                     Source.Remove(node);
@@ -424,7 +424,7 @@ namespace ALDAVEL.custom_Controls
                 int childindex = -1;
                 switch (node.NodeType)
                 {
-                    case SignalNode.NodeTypes.Root:
+                    case SignalNode.NodeTypes.Group:
                         index = ViewList_Signals.IndexOf(node);
                         break;
                     default:

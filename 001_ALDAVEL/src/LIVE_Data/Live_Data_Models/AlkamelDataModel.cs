@@ -1,4 +1,3 @@
-using ALDAVEL.Functions.Data;
 using ALDAVEL.Objects;
 using System;
 using System.Collections.Generic;

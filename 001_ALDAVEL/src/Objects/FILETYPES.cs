@@ -1,0 +1,11 @@
+namespace ALDAVEL.Objects
+{
+    /// <summary>
+    /// Kind of a loaded data file
+    /// </summary>
+    public enum FILETYPES
+    {
+        UNKNOWN,
+        MAT
+    }
+}
