@@ -12,7 +12,6 @@ using Peak.Can.Basic;
 using ALDAVEL.LIVE_Data;
 using ALDAVEL.LIVE_Data.Live_Data_Models;
 using ALDAVEL.Custom_Windows;
-using KVaserInterface;
 
 
 namespace ALDAVEL.LIVE_Data

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Peak.Can.Basic;
 
 namespace ALDAVEL.LIVE_Data
 {

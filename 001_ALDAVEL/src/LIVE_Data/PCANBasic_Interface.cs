@@ -6,7 +6,6 @@ using System.Windows;
 using System.Linq;
 
 using Peak.Can.Basic;
-using Peak.Can.Basic.BackwardCompatibility;
 using System.Text;
 using ALDAVEL.Custom_Windows;
 using System.Collections.Generic;
@@ -238,7 +237,7 @@ namespace ALDAVEL.LIVE_Data
 
             fdMess.ID = theMsg.ID;
             fdMess.DLC = theMsg.LEN;
-            for (int i = 0; i < Math.Min(theMsg.LEN, 8); i++)
+            for (int i = 0; i < Math.Min((int)theMsg.LEN, 8); i++)
             {
                 fdMess.DATA[i] = theMsg.DATA[i];
             }
@@ -868,7 +867,7 @@ namespace ALDAVEL.LIVE_Data
                 if ((m_Msg.MSGTYPE & TPCANMessageType.PCAN_MESSAGE_RTR) == TPCANMessageType.PCAN_MESSAGE_RTR)
                     return "Remote Request";
                 else
-                    for (int i = 0; i < PCAN_TestClass.GetLengthFromDLC(m_Msg.DLC, (m_Msg.MSGTYPE & TPCANMessageType.PCAN_MESSAGE_FD) == 0); i++)
+                    for (int i = 0; i < PCANBasic_Interface.GetLengthFromDLC(m_Msg.DLC, (m_Msg.MSGTYPE & TPCANMessageType.PCAN_MESSAGE_FD) == 0); i++)
                         strTemp += string.Format("{0:X2} ", m_Msg.DATA[i]);
 
 

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using System.Text.RegularExpressions;
+using Peak.Can.Basic;
 using ALDAVEL.LIVE_Data.Live_Data_Models;
 
 namespace ALDAVEL.LIVE_Data

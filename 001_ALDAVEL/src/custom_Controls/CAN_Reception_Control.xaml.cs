@@ -10,6 +10,7 @@ using System.ComponentModel;
 using Xceed.Wpf.AvalonDock.Layout;
 using ALDAVEL.XML_Window_Models;
 using ALDAVEL.LIVE_Data;
+using Peak.Can.Basic;
 
 namespace ALDAVEL.custom_Controls
 {
