@@ -434,8 +434,7 @@ namespace ALDAVEL.LIVE_Data
                     }
                     catch
                     {
-                        // Any exception, including the abort raised by Uninitialize, ends the read
-                        // thread.
+                        // Any exception ends the read thread.
                         return;
                     }
                 }
@@ -454,7 +453,7 @@ namespace ALDAVEL.LIVE_Data
             PCANBasic.Uninitialize(this.m_PcanHandle);
             if (m_ReadThread != null)
             {
-                m_ReadThread.Abort();
+                Manager.Reading = false; // ends the read loop, so the thread can be joined
                 m_ReadThread.Join();
                 m_ReadThread = null;
             }
