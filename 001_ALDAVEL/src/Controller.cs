@@ -195,7 +195,7 @@ namespace ALDAVEL
             {
                 return true;
             }
-            else if (Microsoft.VisualBasic.CompilerServices.Operators.LikeString(toCompare, filterText, Microsoft.VisualBasic.CompareMethod.Text)) //Filterwildcards benutzen
+            else if (Microsoft.VisualBasic.CompilerServices.LikeOperator.LikeString(toCompare, filterText, Microsoft.VisualBasic.CompareMethod.Text)) //Filterwildcards benutzen
             {
                 return true;
             }

@@ -9,7 +9,6 @@ using Peak.Can.Basic;
 using System.Text;
 using ALDAVEL.Custom_Windows;
 using System.Collections.Generic;
-using ALDAVEL.LECTOR_asset.LIVE_Data;
 
 namespace ALDAVEL.LIVE_Data
 {
