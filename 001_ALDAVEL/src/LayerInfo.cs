@@ -399,12 +399,13 @@ namespace ALDAVEL
         /// The formula runs once per sample of the time base: the first loaded source, or on
         /// multi-rate layers the longest one. Like the controller's calculation: vN is source N's
         /// value, iN the sample index, tN the time; v0 is the channel's own earlier results.
-        /// Nothing is stored when a source is missing, the sources loop, or the layer is live.
+        /// Nothing is stored when the formula has an error, a source is missing, the sources loop, or
+        /// the layer is live.
         /// </summary>
         public void CalculateVC(string ID)
         {
             VCDefinition definition = FindVC(ID);
-            if (definition == null || IsLiveData || !definition.checkSourceVCNames())
+            if (definition == null || IsLiveData || !definition.HasFormula || !definition.checkSourceVCNames())
                 return;
 
             List<BasicSignalContainer> sources = new List<BasicSignalContainer>();
