@@ -1089,7 +1089,7 @@ namespace ALDAVEL
                         if (Container.Name == name)
                         {
                             List<float> Values = ConvertMLArrayToList(Datacontent.AllFields[i + 2]);
-                            float TimeScale = (float)((MLDouble)Datacontent.AllFields[1]).GetArray()[0][0];
+                            float TimeScale = (float)((MLDouble)Datacontent.AllFields[i + 1]).GetArray()[0][0];
                             float[] Time = new float[Values.Count];
                             for (int j = 0; j < Time.Count(); j++)
                             {
@@ -1133,7 +1133,7 @@ namespace ALDAVEL
                         if (Container.Name == name)
                         {
                             List<float> Values = ConvertMLArrayToList(Datacontent.AllFields[i + 2]);
-                            float TimeScale = (float)((MLDouble)Datacontent.AllFields[1]).GetArray()[0][0];
+                            float TimeScale = (float)((MLDouble)Datacontent.AllFields[i + 1]).GetArray()[0][0];
                             float[] Time = new float[Values.Count];
                             for (int j = 0; j < Time.Count(); j++)
                             {

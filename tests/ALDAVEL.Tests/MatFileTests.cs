@@ -40,6 +40,16 @@ namespace ALDAVEL.Tests
         }
 
         [Fact]
+        public void DataLogSignalTimeFollowsItsOwnPeriod()
+        {
+            LayerInfo layer = LayerWith("Data/datalog.mat");
+            BasicSignalContainer counter = new BasicSignalContainer { Name = "Counter" };
+            AldavelMatIO.CSMatIO_Datalog_LoadSignalFromData(counter, layer);
+            Assert.Equal(new List<float> { 1, 2, 3, 4 }, counter.Values);
+            Assert.Equal(new List<float> { 0, 0.25f, 0.5f, 0.75f }, counter.TimeStamps);
+        }
+
+        [Fact]
         public void LiveDataExportImportsBackIntoALayer()
         {
             List<BasicSignalContainer> signals = new List<BasicSignalContainer>

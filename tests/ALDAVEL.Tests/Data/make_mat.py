@@ -45,9 +45,9 @@ rec = struct_array(['Description', 'X', 'Y'], [['test capture', X, Y]])
 sio.savemat('dspace_rec.mat', {'rec': rec}, do_compression=True)
 
 # DataLog layout: DataLog.Data is a structure array read as groups of three fields: the signal
-# name as an n x 1 char column, the sample period (the first one is used for all) and the values.
+# name as an n x 1 char column, its sample period and its values.
 data = struct_array(['Name', 'Period', 'Values'], [
     [np.array(list('Pressure')), np.array([[0.5]]), column([1.0, 1.5, 2.0, 2.5])],
-    [np.array(list('Counter')), np.array([[0.5]]), column([1, 2, 3, 4], np.int32)],
+    [np.array(list('Counter')), np.array([[0.25]]), column([1, 2, 3, 4], np.int32)],
 ])
 sio.savemat('datalog.mat', {'DataLog': struct_array(['Info', 'Data'], [['test log', data]])})
