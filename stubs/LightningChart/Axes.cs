@@ -154,6 +154,11 @@ namespace Arction.Wpf.SemibindableCharting.Axes
             return Math.Max(Minimum.ToString("G6").Length, Maximum.ToString("G6").Length);
         }
 
+        public override bool IsMouseOver(int x, int y, bool useDIP = true)
+        {
+            return HitStrip(x, y);
+        }
+
         internal bool HitStrip(int x, int y)
         {
             if (!Visible || View == null)
@@ -215,11 +220,6 @@ namespace Arction.Wpf.SemibindableCharting.Axes
             }
             scaleChanged = SetRange(min, max);
             return true;
-        }
-
-        public override bool IsMouseOver(int x, int y, bool useDIP = true)
-        {
-            return HitStrip(x, y);
         }
 
         internal override TitleBase AxisTitle()
@@ -288,11 +288,6 @@ namespace Arction.Wpf.SemibindableCharting.Axes
                 return true;
             scaleChanged = SetRange(min, max);
             return true;
-        }
-
-        public override bool IsMouseOver(int x, int y, bool useDIP = true)
-        {
-            return HitStrip(x, y);
         }
 
         internal override TitleBase AxisTitle()
