@@ -83,10 +83,12 @@ namespace GarroTix
         }
 
         /// <summary>
-        /// Expiration date of the licence file, default when there is no licence file signed for this product and machine
+        /// Expiration date of the valid dongle licence, else of the licence file; default when there is no licence file signed for this product and machine
         /// </summary>
         public static DateTime GetExpirationDate()
         {
+            if (EnkyDongleLicense.IsValid)
+                return EnkyDongleLicense.GetExpirationDate();
             string file = Path.Combine(LicenseFolder, "license.lic");
             if (PublicKey == null || !File.Exists(file))
                 return default;

@@ -56,13 +56,13 @@ namespace ALDAVEL.custom_Controls
         private void WebPage_TextBlock_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             string targetURL = "http://www.vendor.example/";
-            System.Diagnostics.Process.Start(targetURL);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(targetURL) { UseShellExecute = true });
         }
 
         private void EMail_Textblock_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             string targetURL = "mailto:support@vendor.example";
-            System.Diagnostics.Process.Start(targetURL);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(targetURL) { UseShellExecute = true });
         }
     }
 }
