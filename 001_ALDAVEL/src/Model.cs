@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -178,12 +179,15 @@ namespace ALDAVEL
         public string LayoutTitleName { get; private set; }
         public bool hasLayoutChanged;
         public bool OldLayout;
-        public bool DoLoadLastLayout;
-        public string LastLayoutName;
+        private bool m_DoLoadLastLayout = Setting("DoLoadLastLayout", "0") == "1";
+        public bool DoLoadLastLayout { get { return m_DoLoadLastLayout; } set { m_DoLoadLastLayout = value; SaveSetting("DoLoadLastLayout", value ? "1" : "0"); } }
+        private string m_LastLayoutName = Setting("LastLayoutName", null);
+        public string LastLayoutName { get { return m_LastLayoutName; } set { m_LastLayoutName = value; SaveSetting("LastLayoutName", value); } }
         public string lastDataFolder = "";
         public int LastFilterIndex = 1;
         public string DataFileName = "";
-        public string DefaultBrowserPath = "Default";
+        private string m_DefaultBrowserPath = Setting("DefaultBrowserPath", "Default");
+        public string DefaultBrowserPath { get { return m_DefaultBrowserPath; } set { m_DefaultBrowserPath = value; SaveSetting("DefaultBrowserPath", value); } }
         public bool isBetaVersion;
         public string BetaString = " (Beta)";
         public string LCDeploymentKey = "";
@@ -199,13 +203,38 @@ namespace ALDAVEL
         #endregion
 
         #region Options
-        public string DefaultBackground = "Black";
-        public string HighlightType = "Highlight";
-        public int BrightnessMin = 55;
-        public int CAN_Reception_Refresh_Interval = 100;
-        public bool PlotWindowPointTracking;
-        public bool DefaultShowSeriesPoints;
-        public SeriesTypes DefaultSeriesType = SeriesTypes.StairStep;
+        /// <summary>
+        /// The options set in the Options window live in App.config's appSettings, under the keys
+        /// that its Import reads: they are read at start and written back when set.
+        /// </summary>
+        private static string Setting(string key, string fallback)
+        {
+            return ConfigurationManager.AppSettings[key] ?? fallback;
+        }
+
+        private static void SaveSetting(string key, string value)
+        {
+            Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            if (configuration.AppSettings.Settings[key] == null) configuration.AppSettings.Settings.Add(key, value);
+            else configuration.AppSettings.Settings[key].Value = value;
+            configuration.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+        }
+
+        private string m_DefaultBackground = Setting("DefaultBackground", "Black");
+        public string DefaultBackground { get { return m_DefaultBackground; } set { m_DefaultBackground = value; SaveSetting("DefaultBackground", value); } }
+        private string m_HighlightType = Setting("HighlightType", "Highlight");
+        public string HighlightType { get { return m_HighlightType; } set { m_HighlightType = value; SaveSetting("HighlightType", value); } }
+        private int m_BrightnessMin = int.Parse(Setting("BrightnessMin", "55"));
+        public int BrightnessMin { get { return m_BrightnessMin; } set { m_BrightnessMin = value; SaveSetting("BrightnessMin", value.ToString()); } }
+        private int m_CAN_Reception_Refresh_Interval = int.Parse(Setting("CAN_Reception_Refresh_Interval", "100"));
+        public int CAN_Reception_Refresh_Interval { get { return m_CAN_Reception_Refresh_Interval; } set { m_CAN_Reception_Refresh_Interval = value; SaveSetting("CAN_Reception_Refresh_Interval", value.ToString()); } }
+        private bool m_PlotWindowPointTracking = Setting("PlotwindowPointTracking", "0") == "1";
+        public bool PlotWindowPointTracking { get { return m_PlotWindowPointTracking; } set { m_PlotWindowPointTracking = value; SaveSetting("PlotwindowPointTracking", value ? "1" : "0"); } }
+        private bool m_DefaultShowSeriesPoints = Setting("DefaultShowSeriesPoints", "False") == "True";
+        public bool DefaultShowSeriesPoints { get { return m_DefaultShowSeriesPoints; } set { m_DefaultShowSeriesPoints = value; SaveSetting("DefaultShowSeriesPoints", value.ToString()); } }
+        private SeriesTypes m_DefaultSeriesType = (SeriesTypes)Enum.Parse(typeof(SeriesTypes), Setting("DefaultSeriesType", "StairStep"));
+        public SeriesTypes DefaultSeriesType { get { return m_DefaultSeriesType; } set { m_DefaultSeriesType = value; SaveSetting("DefaultSeriesType", value.ToString()); } }
 
         // Kept as an int so that creating a Model does not load the ScatterPlot control's types.
         private int m_DefaultScatterPlot_LineVisibility = 2;
@@ -217,20 +246,58 @@ namespace ALDAVEL
         #endregion
 
         #region Player
-        public bool PlayerRuns;
+        private bool m_PlayerRuns;
+        private bool m_PlayerMuted;
+
+        /// <summary>
+        /// Runs the play timer, whose tick plays the video and moves the cursor with it, while true.
+        /// </summary>
+        public bool PlayerRuns
+        {
+            get { return m_PlayerRuns; }
+            set
+            {
+                m_PlayerRuns = value;
+                if (value) PlayTimer.Start(); else PlayTimer.Stop();
+            }
+        }
+
         public bool PlayerVisible;
-        public bool PlayerMuted;
+
+        /// <summary>
+        /// Sets the volume of both videos to 0 while true.
+        /// </summary>
+        public bool PlayerMuted
+        {
+            get { return m_PlayerMuted; }
+            set
+            {
+                m_PlayerMuted = value;
+                if (Player != null) Player.setVolume(value ? 0 : 1, 0);
+            }
+        }
+
         public int PlayerSpeedRatio = 1;
-        public string PlayerFontColor = "Default";
-        public string GaugePosition = "BottomLeft";
-        public string LapPosition = "TopLeft";
-        public string PlayerSpeedUnit = "kph";
-        public int PlayerMaxEngineSpeedV1 = 10000;
-        public int PlayerMaxEngineSpeedV2 = 10000;
-        public int LimiterSpeedV1 = 9000;
-        public int LimiterSpeedV2 = 9000;
-        public int GSensorScaleV1 = 2;
-        public int GSensorScaleV2 = 2;
+        private string m_PlayerFontColor = Setting("PlayerFontColor", "Default");
+        public string PlayerFontColor { get { return m_PlayerFontColor; } set { m_PlayerFontColor = value; SaveSetting("PlayerFontColor", value); } }
+        private string m_GaugePosition = Setting("GaugePosition", "BottomLeft");
+        public string GaugePosition { get { return m_GaugePosition; } set { m_GaugePosition = value; SaveSetting("GaugePosition", value); } }
+        private string m_LapPosition = Setting("LapPosition", "TopLeft");
+        public string LapPosition { get { return m_LapPosition; } set { m_LapPosition = value; SaveSetting("LapPosition", value); } }
+        private string m_PlayerSpeedUnit = Setting("PlayerSpeedUnit", "kph");
+        public string PlayerSpeedUnit { get { return m_PlayerSpeedUnit; } set { m_PlayerSpeedUnit = value; SaveSetting("PlayerSpeedUnit", value); } }
+        private int m_PlayerMaxEngineSpeedV1 = int.Parse(Setting("P1MaxEngineSpeed", "10000"));
+        public int PlayerMaxEngineSpeedV1 { get { return m_PlayerMaxEngineSpeedV1; } set { m_PlayerMaxEngineSpeedV1 = value; SaveSetting("P1MaxEngineSpeed", value.ToString()); } }
+        private int m_PlayerMaxEngineSpeedV2 = int.Parse(Setting("P2MaxEngineSpeed", "10000"));
+        public int PlayerMaxEngineSpeedV2 { get { return m_PlayerMaxEngineSpeedV2; } set { m_PlayerMaxEngineSpeedV2 = value; SaveSetting("P2MaxEngineSpeed", value.ToString()); } }
+        private int m_LimiterSpeedV1 = int.Parse(Setting("P1LimiterSpeed", "9000"));
+        public int LimiterSpeedV1 { get { return m_LimiterSpeedV1; } set { m_LimiterSpeedV1 = value; SaveSetting("P1LimiterSpeed", value.ToString()); } }
+        private int m_LimiterSpeedV2 = int.Parse(Setting("P2LimiterSpeed", "9000"));
+        public int LimiterSpeedV2 { get { return m_LimiterSpeedV2; } set { m_LimiterSpeedV2 = value; SaveSetting("P2LimiterSpeed", value.ToString()); } }
+        private int m_GSensorScaleV1 = int.Parse(Setting("P1GSensorScale", "2"));
+        public int GSensorScaleV1 { get { return m_GSensorScaleV1; } set { m_GSensorScaleV1 = value; SaveSetting("P1GSensorScale", value.ToString()); } }
+        private int m_GSensorScaleV2 = int.Parse(Setting("P2GSensorScale", "2"));
+        public int GSensorScaleV2 { get { return m_GSensorScaleV2; } set { m_GSensorScaleV2 = value; SaveSetting("P2GSensorScale", value.ToString()); } }
         public List<string> Player1Signals = new List<string>();
         public List<string> Player2Signals = new List<string>();
         public int[] LapsV1;

@@ -77,7 +77,7 @@ namespace ALDAVEL.custom_Controls
         private Model model;
         ObservableCollection<LayerInfo> Layers { get; set; } = null;
         List<char> HexValues = new List<char>() { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
-        private DispatcherTimer RefreshTimer = new DispatcherTimer();
+        private DispatcherTimer RefreshTimer = new DispatcherTimer() { Interval = System.TimeSpan.FromMilliseconds(100) };
         private int m_RefreshInterval = 100;
         private int readCount = 0;
         public ObservableCollection<CAN_Message_ViewItem> RecItems = new ObservableCollection<CAN_Message_ViewItem>();
