@@ -2066,7 +2066,7 @@ namespace ALDAVEL
                     {
                         // Finds a bare "vN" that is not already followed by "(", at the end of the
                         // formula or before any other character.
-                        Regex value_regex = new Regex("v" + i + "([^\\(]|$)");
+                        Regex value_regex = new Regex("v" + i + "([^\\(\\d]|$)");
                         // Each insert adds a "(" directly after the name, so that occurrence no
                         // longer matches and the loop ends once every bare occurrence is
                         // rewritten.
@@ -2078,7 +2078,7 @@ namespace ALDAVEL
                             // "v1(i1(0))*2".
                             formula = formula.Insert((match.Index + ("v" + i).Length), "(i" + i + "(0))");
                         }
-                        Regex int_regex = new Regex("i" + i + "([^\\(]|$)");
+                        Regex int_regex = new Regex("i" + i + "([^\\(\\d]|$)");
                         while (int_regex.Matches(formula).Count > 0)
                         {
                             Match match = int_regex.Match(formula);
@@ -2086,7 +2086,7 @@ namespace ALDAVEL
                             // call syntax, because the index comes from setIndex.
                             formula = formula.Insert((match.Index + ("i" + i).Length), "(0)");
                         }
-                        Regex time_regex = new Regex("t" + i + "([^\\(]|$)");
+                        Regex time_regex = new Regex("t" + i + "([^\\(\\d]|$)");
                         while (time_regex.Matches(formula).Count > 0)
                         {
                             Match match = time_regex.Match(formula);

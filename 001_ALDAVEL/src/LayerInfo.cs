@@ -249,20 +249,28 @@ namespace ALDAVEL
             return container.GetCursorIndex(model.cursorPosition - TimeVectorOffset, 0);
         }
 
-        /// <summary>
-        /// First index of the range the statistics are taken over: between cursor and reference
-        /// cursor while the reference flag is on, else the visible plot range.
-        /// </summary>
         public int getMinRangeIndex(string ID)
         {
-            float start = model.isRefFlagOn ? Math.Min(model.cursorPosition, model.RefCursorPosition) : model.PlotActualMin;
-            return TimeIndex(start - TimeVectorOffset, GetTimeStamps(ID));
+            return RangeIndex(ID, true);
         }
 
         public int getMaxRangeIndex(string ID)
         {
-            float end = model.isRefFlagOn ? Math.Max(model.cursorPosition, model.RefCursorPosition) : model.PlotActualMax;
-            return TimeIndex(end - TimeVectorOffset, GetTimeStamps(ID));
+            return RangeIndex(ID, false);
+        }
+
+        /// <summary>
+        /// First (or last) index of the range the statistics are taken over: between cursor and
+        /// reference cursor while the reference flag is on, else the visible plot range. Clamped
+        /// to the data; -1 when the range misses it.
+        /// </summary>
+        private int RangeIndex(string ID, bool first)
+        {
+            float start = (model.isRefFlagOn ? Math.Min(model.cursorPosition, model.RefCursorPosition) : model.PlotActualMin) - TimeVectorOffset;
+            float end = (model.isRefFlagOn ? Math.Max(model.cursorPosition, model.RefCursorPosition) : model.PlotActualMax) - TimeVectorOffset;
+            List<float> time = GetTimeStamps(ID);
+            if (time == null || time.Count == 0 || end < time[0] || start > time[time.Count - 1]) return -1;
+            return first ? Math.Max(TimeIndex(start, time), 0) : TimeIndex(Math.Min(end, time[time.Count - 1]), time);
         }
 
         private List<float> GetTimeStamps(string ID)
@@ -288,13 +296,13 @@ namespace ALDAVEL
         #region Signals
         /// <summary>
         /// Loads the recorded signal with this ID from the layer's source (through
-        /// IO_Manager.LoadSignalFromData, by StructureType) and returns it; null if the layer has
-        /// no such signal.
+        /// IO_Manager.LoadSignalFromData, by StructureType) and returns it; the ID of a virtual
+        /// channel is handed on to LoadChannelFromLayer. Null if the layer has neither.
         /// </summary>
         public MySignal LoadSignalFromLayer(string ID)
         {
             BasicSignalContainer container = LoadContainer(ID);
-            if (container == null) return null;
+            if (container == null) return LoadChannelFromLayer(ID);
             return CreateSignal(container);
         }
 
@@ -502,7 +510,7 @@ namespace ALDAVEL
 
         private static string InsertCalls(string formula, string name, string call)
         {
-            Regex regex = new Regex(name + "([^\\(]|$)");
+            Regex regex = new Regex(name + "([^\\(\\d]|$)");
             Match match = regex.Match(formula);
             while (match.Success)
             {

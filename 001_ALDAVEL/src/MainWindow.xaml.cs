@@ -1328,7 +1328,7 @@ namespace ALDAVEL
                                 controller.RememberDataPath(path);
                                 if (path.Substring(path.Length - 3) == "csv")
                                 {
-                                    model.LoadDSpaceCSV(path, targetLayer);
+                                    await model.LoadDSpaceCSV(path, targetLayer);
                                 }
                             }
                             else if (fdlg.FilterIndex < 5 && fdlg.FilterIndex > 1)
@@ -1340,7 +1340,7 @@ namespace ALDAVEL
                             else if (fdlg.FilterIndex == 6) //TDMS Reader
                             {
                                 ALDAVEL.Objects.TDMS_Manager TD = new ALDAVEL.Objects.TDMS_Manager();
-                                TD.ReadFile(fdlg.FileName, LAYER, true);
+                                await TD.ReadFile(fdlg.FileName, LAYER, true);
 
                                 model.lastDataFolder = info.Parent.FullName;
                                 controller.CheckPlotWindows();

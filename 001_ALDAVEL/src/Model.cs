@@ -393,7 +393,7 @@ namespace ALDAVEL
         /// <summary>
         /// Loads a dSpace CSV export into the layer with index targetLayer (0 = layer 1).
         /// </summary>
-        public async void LoadDSpaceCSV(string path, int targetLayer)
+        public async Task LoadDSpaceCSV(string path, int targetLayer)
         {
             if (targetLayer < 0 || targetLayer >= LayerInfos.Count) return;
             await IO_Manager.Load_DSpace_CSV(path, LayerInfos[targetLayer]);

@@ -232,7 +232,7 @@ namespace ALDAVEL
                 // "v1+i2" becomes "v1(i1(0))+i2(0)".
                 for (int i2 = Sources.Count(); i2 >= 0; i2--)
                 {
-                    var regV = new Regex("v" + i2 + @"([^\(]|$)");
+                    var regV = new Regex("v" + i2 + @"([^\(\d]|$)");
                     // Each insert puts "(" right after the matched name, so that occurrence stops
                     // matching and the loop ends.
                     while (regV.Matches(formula).Count > 0)
@@ -240,13 +240,13 @@ namespace ALDAVEL
                         var match = regV.Match(formula);
                         formula = formula.Insert(match.Index + ("v" + i2).Length, "(i" + i2 + "(0))"); //Index start from 0
                     }
-                    var regI = new Regex("i" + i2 + @"([^\(]|$)");
+                    var regI = new Regex("i" + i2 + @"([^\(\d]|$)");
                     while (regI.Matches(formula).Count > 0)
                     {
                         var match = regI.Match(formula);
                         formula = formula.Insert(match.Index + ("i" + i2).Length, "(0)"); //Index start from 0
                     }
-                    var regT = new Regex("t" + i2 + @"([^\(]|$)");
+                    var regT = new Regex("t" + i2 + @"([^\(\d]|$)");
                     while (regT.Matches(formula).Count > 0)
                     {
                         var match = regT.Match(formula);

@@ -278,7 +278,7 @@ namespace ALDAVEL
                     // the token, which the pattern then no longer matches.
                     for (int j = Sources.Count(); j >= 0; j--)
                     {
-                        System.Text.RegularExpressions.Regex regexV = new System.Text.RegularExpressions.Regex("v" + j + "([^\\(]|$)");
+                        System.Text.RegularExpressions.Regex regexV = new System.Text.RegularExpressions.Regex("v" + j + "([^\\(\\d]|$)");
                         while (regexV.Matches(modifiedFormula).Count > 0)
                         {
                             System.Text.RegularExpressions.Match m = regexV.Match(modifiedFormula);
@@ -287,13 +287,13 @@ namespace ALDAVEL
                             // bare i1 or t1 becomes "i1(0)" or "t1(0)".
                             modifiedFormula = modifiedFormula.Insert(m.Index + ("v" + j).Count(), "(i" + j + "(0))");
                         }
-                        System.Text.RegularExpressions.Regex regexI = new System.Text.RegularExpressions.Regex("i" + j + "([^\\(]|$)");
+                        System.Text.RegularExpressions.Regex regexI = new System.Text.RegularExpressions.Regex("i" + j + "([^\\(\\d]|$)");
                         while (regexI.Matches(modifiedFormula).Count > 0)
                         {
                             System.Text.RegularExpressions.Match m = regexI.Match(modifiedFormula);
                             modifiedFormula = modifiedFormula.Insert(m.Index + ("i" + j).Count(), "(0)");
                         }
-                        System.Text.RegularExpressions.Regex regexT = new System.Text.RegularExpressions.Regex("t" + j + "([^\\(]|$)");
+                        System.Text.RegularExpressions.Regex regexT = new System.Text.RegularExpressions.Regex("t" + j + "([^\\(\\d]|$)");
                         while (regexT.Matches(modifiedFormula).Count > 0)
                         {
                             System.Text.RegularExpressions.Match m = regexT.Match(modifiedFormula);

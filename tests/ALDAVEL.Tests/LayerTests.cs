@@ -76,6 +76,48 @@ namespace ALDAVEL.Tests
         }
 
         [Fact]
+        public void StatisticsRangeIsClampedToTheDataAndMissesGiveMinusOne()
+        {
+            Model model = new Model();
+            LayerInfo layer = new LayerInfo(model) { Number = 1 };
+            model.LayerInfos.Add(layer);
+            layer.AddBasicSignalContainer(Signal("s", new float[10], new float[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 }));
+            model.PlotActualMin = -0.009f;
+            model.PlotActualMax = 9.009f;
+            Assert.Equal(0, layer.getMinRangeIndex("#s"));
+            Assert.Equal(9, layer.getMaxRangeIndex("#s"));
+
+            model.PlotActualMin = 5;
+            model.PlotActualMax = 12;
+            Assert.Equal(5, layer.getMinRangeIndex("#s"));
+            Assert.Equal(9, layer.getMaxRangeIndex("#s"));
+
+            model.PlotActualMin = 10;
+            Assert.Equal(-1, layer.getMinRangeIndex("#s"));
+            Assert.Equal(-1, layer.getMaxRangeIndex("#s"));
+        }
+
+        [Fact]
+        public void VirtualChannelWithTenOrMoreSourcesTellsV1FromV10()
+        {
+            Model model = new Model();
+            LayerInfo layer = new LayerInfo(model) { Number = 1 };
+            model.LayerInfos.Add(layer);
+            VCDefinition vc = new VCDefinition(model) { Name = "many", Formula = "v10 + v1" };
+            for (int n = 1; n <= 11; n++)
+            {
+                layer.AddBasicSignalContainer(Signal("s" + n, new float[] { n, 2 * n }, new float[] { 0, 1 }));
+                vc.Sources.Add("#s" + n);
+            }
+            model.VirtualChannel_Definitions.Add(vc);
+
+            Assert.True(vc.HasFormula);
+            layer.CalculateVC(vc.ID);
+            BasicSignalContainer result = layer.SignalDefinitions.Find(x => x.IsVirtualChannel) as BasicSignalContainer;
+            Assert.Equal(new List<float> { 11, 22 }, result.Values);
+        }
+
+        [Fact]
         public void SessionFileIsWrittenBesideTheDataFileAndReadBack()
         {
             string folder = Path.Combine(Path.GetTempPath(), "aldavel_" + Guid.NewGuid().ToString("N"));

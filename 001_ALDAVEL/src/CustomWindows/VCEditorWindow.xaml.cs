@@ -939,24 +939,24 @@ namespace ALDAVEL.CustomWindows
                     string dummyFormula = Formula;
 
                     // Rewrites bare references into calls that mXparser can resolve. For example,
-                    // with two sources "v1+t2" becomes "v1(i1(0))+t2(0)". The "([^\(]|$)" part
+                    // with two sources "v1+t2" becomes "v1(i1(0))+t2(0)". The "([^\(\d]|$)" part
                     // skips references already followed by "(", so each insertion removes its own
-                    // match and the while loops end.
+                    // match and the while loops end, and a name followed by a digit ("v1" in "v10").
                     for (int i = Sources.Count(); i >= 0; i--)
                     {
-                        Regex vRegex = new Regex("v" + i + "([^\\(]|$)");
+                        Regex vRegex = new Regex("v" + i + "([^\\(\\d]|$)");
                         while (vRegex.Matches(dummyFormula).Count > 0)
                         {
                             Match match = vRegex.Match(dummyFormula);
                             dummyFormula = dummyFormula.Insert(match.Index + ("v" + i).Length, "(i" + i + "(0))");
                         }
-                        Regex iRegex = new Regex("i" + i + "([^\\(]|$)");
+                        Regex iRegex = new Regex("i" + i + "([^\\(\\d]|$)");
                         while (iRegex.Matches(dummyFormula).Count > 0)
                         {
                             Match match = iRegex.Match(dummyFormula);
                             dummyFormula = dummyFormula.Insert(match.Index + ("i" + i).Length, "(0)");
                         }
-                        Regex tRegex = new Regex("t" + i + "([^\\(]|$)");
+                        Regex tRegex = new Regex("t" + i + "([^\\(\\d]|$)");
                         while (tRegex.Matches(dummyFormula).Count > 0)
                         {
                             Match match = tRegex.Match(dummyFormula);

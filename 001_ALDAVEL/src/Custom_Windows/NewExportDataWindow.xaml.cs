@@ -361,7 +361,7 @@ namespace ALDAVEL.Custom_Windows
                                 int ScannedIndex = model.controller.getTimeIndex((float)timevector[i], timestamps, false);
                                 // Other layer types do not repeat the previous value: a miss gives
                                 // NaN, and an exception leaves the point at 0.0.
-                                if (ScannedIndex > 0 && ScannedIndex < Signal.Values.Length)
+                                if (ScannedIndex >= 0 && ScannedIndex < Signal.Values.Length)
                                 {
                                     ReturnValue[i] = Signal.Values[ScannedIndex];
                                 }

@@ -16,10 +16,9 @@ namespace ALDAVEL.Objects
     public class TDMS_Manager
     {      
         /// <summary>
-        /// Declared async void, so callers cannot await it and exceptions escaping here are not
-        /// observed by the caller.
+        /// Returns a Task, so the caller waits for the definitions and file path before it goes on.
         /// </summary>
-        public async void ReadFile(string path, LayerInfo LAYER, bool ClearPrevious)
+        public async Task ReadFile(string path, LayerInfo LAYER, bool ClearPrevious)
         {
           
             // When false, the new file's definitions are appended to the existing layer and its

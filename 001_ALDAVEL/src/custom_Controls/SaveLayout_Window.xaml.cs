@@ -229,6 +229,10 @@ namespace ALDAVEL.custom_Controls
                     }
                     else
                         System.IO.Directory.Move(source, System.IO.Directory.GetCurrentDirectory() + "\\Layouts\\" + tbox.Text);
+                    // The workbook inside is named after its folder ("Layouts\Test\Test.wb") and is renamed with it.
+                    string workbook = destination + "\\" + LayoutList.SelectedItem.ToString() + ".wb";
+                    if (System.IO.File.Exists(workbook))
+                        System.IO.File.Move(workbook, destination + "\\" + tbox.Text + ".wb");
                 }
                 catch (System.IO.IOException exp)
                 {
