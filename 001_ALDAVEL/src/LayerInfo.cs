@@ -542,12 +542,13 @@ namespace ALDAVEL
         }
 
         /// <summary>
-        /// One container per signal of the CAN manager's DBC files (ID "message#signal"); signals no
-        /// longer in the DBC files are removed, received data of the others is kept.
+        /// One container per signal of the CAN manager's DBC files (ID "message#signal"), read again
+        /// here; signals no longer in the DBC files are removed, received data of the others is kept.
         /// </summary>
         public void UpdateSignalContainers_LiveData()
         {
             if (CAN_Man == null) return;
+            CAN_Man.UpdateDBCs();
             StructureType = Model.StructureTypes.CAN;
             List<string> ids = new List<string>();
             foreach (Measurement measurement in CAN_Man.m_MeasList)

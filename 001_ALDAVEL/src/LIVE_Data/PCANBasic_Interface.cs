@@ -452,8 +452,9 @@ namespace ALDAVEL.LIVE_Data
             PCANBasic.Uninitialize(this.m_PcanHandle);
             if (m_ReadThread != null)
             {
-                Manager.Reading = false; // ends the read loop, so the thread can be joined
-                m_ReadThread.Join();
+                // The read loop ends at its next check; the UI thread does not wait for it, since the
+                // thread may be waiting in Dispatcher.Invoke on the UI thread.
+                Manager.Reading = false;
                 m_ReadThread = null;
             }
         }

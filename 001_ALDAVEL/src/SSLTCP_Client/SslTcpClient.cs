@@ -574,6 +574,13 @@ namespace ALDAVEL.SSLTCP_Client
                                     break;
                                 case "ERROR":
                                     Interlocked.Exchange(ref m_Message, m_Message + dataForEach + "\r\n");
+                                    // Only an exact match of the record is recognised as the
+                                    // invalid-login reply; it ends the connection.
+                                    if (dataForEach == "ERROR:1::{\"reason\":\"user or password not valid\"}")
+                                    {
+                                        Interlocked.Exchange(ref m_Connected, 0);
+                                        Interlocked.Exchange(ref m_Message, m_Message + "Connection closed\n");
+                                    }
                                     readData = readData.Replace(dataForEach + "\r\n", "");
 
                                     break;
@@ -592,14 +599,6 @@ namespace ALDAVEL.SSLTCP_Client
                             readData.Clear();
                         }
                     }
-                }
-
-                // Only an exact match of this whole remaining text is recognised as the
-                // invalid-login reply.
-                if (readData.Length > 0 && readData.ToString() == "ERROR:1::{\"reason\":\"user or password not valid\"}\r\n")
-                {
-                    Interlocked.Exchange(ref m_Connected, 0);
-                    Interlocked.Exchange(ref m_Message, m_Message + "Connection closed\n");
                 }
 
                 // Reading continues until "<EOF>" appears or the stream ends; then the leftover

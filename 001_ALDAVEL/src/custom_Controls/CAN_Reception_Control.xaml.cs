@@ -636,6 +636,7 @@ namespace ALDAVEL.custom_Controls
                     if (_Message_Data == value) return;
                     _Message_Data = value;
                     NotifyPropertyChanged("Message_Data");
+                    NotifyBytes();
                 }
             }
             /// <summary>
