@@ -20,6 +20,7 @@ namespace Xceed.Wpf.AvalonDock
         private readonly Border host = new Border();
         private readonly List<Border> contentHosts = new List<Border>();
         private readonly Dictionary<LayoutFloatingWindow, LayoutFloatingWindowControl> floatingControls = new Dictionary<LayoutFloatingWindow, LayoutFloatingWindowControl>();
+        private bool loaded;
 
         public DockingManager()
         {
@@ -35,6 +36,8 @@ namespace Xceed.Wpf.AvalonDock
             Layout = new LayoutRoot();
             Layout.Manager = this;
             Layout.Changed += Refresh;
+            Loaded += (s, e) => { loaded = true; Refresh(); };
+            Unloaded += (s, e) => { loaded = false; Refresh(); };
             Refresh();
         }
 
@@ -83,7 +86,8 @@ namespace Xceed.Wpf.AvalonDock
         }
 
         // Shows the layout again after any change. Every window content is first released from
-        // where it was shown, because a control can sit in one place only.
+        // where it was shown, because a control can sit in one place only. Floating windows are
+        // shown only while the manager is loaded (its page is on screen).
         private void Refresh()
         {
             foreach (Border contentHost in contentHosts)
@@ -93,7 +97,7 @@ namespace Xceed.Wpf.AvalonDock
             foreach (LayoutFloatingWindow window in new List<LayoutFloatingWindow>(floatingControls.Keys))
             {
                 LayoutFloatingWindowControl control = floatingControls[window];
-                if (window.Parent != Layout)
+                if (window.Parent != Layout || !loaded)
                 {
                     floatingControls.Remove(window);
                     control.CloseFromManager();
@@ -103,6 +107,7 @@ namespace Xceed.Wpf.AvalonDock
 
             host.Child = BuildPanelElement(Layout.RootPanel, false);
 
+            if (!loaded) return;
             foreach (LayoutFloatingWindow window in Layout.FloatingWindows)
             {
                 LayoutFloatingWindowControl control;
@@ -202,13 +207,7 @@ namespace Xceed.Wpf.AvalonDock
                         pane.RaiseChanged();
                     }
                 };
-                tab.MouseRightButtonUp += (s, e) =>
-                {
-                    if (AnchorableContextMenu == null) return;
-                    AnchorableContextMenu.PlacementTarget = item.Content as UIElement;
-                    AnchorableContextMenu.IsOpen = true;
-                    e.Handled = true;
-                };
+                tab.MouseRightButtonUp += (s, e) => e.Handled = OpenAnchorableContextMenu(item);
                 tabs.Children.Add(tab);
             }
 
@@ -222,6 +221,14 @@ namespace Xceed.Wpf.AvalonDock
             contentHosts.Add(contentHost);
             panel.Children.Add(contentHost);
             return panel;
+        }
+
+        internal bool OpenAnchorableContextMenu(LayoutAnchorable item)
+        {
+            if (AnchorableContextMenu == null) return false;
+            AnchorableContextMenu.PlacementTarget = item.Content as UIElement;
+            AnchorableContextMenu.IsOpen = true;
+            return true;
         }
 
         internal static UIElement AsElement(object content)

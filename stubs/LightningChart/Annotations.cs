@@ -1,6 +1,7 @@
 // Stand-in for the commercial LightningChart chart library: annotations. They keep their place,
 // text and style; nothing is drawn.
 using System;
+using System.Windows;
 using System.Windows.Media;
 using Arction.Wpf.SemibindableCharting.Axes;
 using Arction.Wpf.SemibindableCharting.Views.ViewXY;
@@ -68,6 +69,29 @@ namespace Arction.Wpf.SemibindableCharting.Annotations
             }
             double halfWidth = Math.Max(10, (Text ?? "").Length * 3.5);
             return Math.Abs(x - lx) <= halfWidth && Math.Abs(y - ly) <= 10;
+        }
+
+        internal override bool Draggable
+        {
+            get { return true; }
+        }
+
+        // Moves the location (not the target) by the dragged pixels, in its own coordinate system.
+        internal override void DragBy(Point from, Point to)
+        {
+            if (LocationCoordinateSystem != CoordinateSystem.AxisValues)
+            {
+                LocationScreenCoords.X += (float)(to.X - from.X);
+                LocationScreenCoords.Y += (float)(to.Y - from.Y);
+                return;
+            }
+            if (View == null || AssignXAxisIndex >= View.XAxes.Count || AssignYAxisIndex >= View.YAxes.Count)
+                return;
+            double a, b;
+            if (View.XAxes[AssignXAxisIndex].CoordToValue((float)from.X, out a) && View.XAxes[AssignXAxisIndex].CoordToValue((float)to.X, out b))
+                LocationAxisValues.X += b - a;
+            if (View.YAxes[AssignYAxisIndex].CoordToValue((float)from.Y, out a) && View.YAxes[AssignYAxisIndex].CoordToValue((float)to.Y, out b))
+                LocationAxisValues.Y += b - a;
         }
     }
 

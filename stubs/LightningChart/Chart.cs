@@ -23,6 +23,7 @@ namespace Arction.Wpf.SemibindableCharting
         private MouseButtonAction dragAction;
         private List<RangeChangeInfo> dragXRanges;
         private List<RangeChangeInfo> dragYRanges;
+        private MouseItemBase dragItem;
 
         public LightningChartUltimate()
         {
@@ -119,11 +120,18 @@ namespace Arction.Wpf.SemibindableCharting
             }
             if (dragAction == MouseButtonAction.Pan && dragXRanges != null)
                 viewXY.Pan(dragXRanges, dragYRanges, p.X - dragStart.X, p.Y - dragStart.Y);
+            if (dragItem != null && e.LeftButton == MouseButtonState.Pressed)
+            {
+                dragItem.DragBy(dragStart, p);
+                dragStart = p;
+                dragItem.RaiseMovedByMouse(e);
+            }
         }
 
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
             base.OnMouseDown(e);
+            Focus();
             if (viewXY == null)
                 return;
             Point p = e.GetPosition(this);
@@ -132,6 +140,17 @@ namespace Arction.Wpf.SemibindableCharting
                 if (item.MouseInteraction && item.IsMouseOver((int)p.X, (int)p.Y))
                 {
                     item.RaiseMouseDown(e);
+                    dragStart = p;
+                    AxisXYBase axis = item as AxisXYBase;
+                    if (e.ChangedButton == MouseButton.Left && item.Draggable)
+                        dragItem = item;
+                    else if (e.ChangedButton == MouseButton.Left && axis != null && axis.PanningEnabled)
+                    {
+                        // A left press on an axis pans that axis alone.
+                        dragAction = MouseButtonAction.Pan;
+                        dragXRanges = viewXY.CurrentRanges(axis is AxisX ? new[] { axis } : new AxisXYBase[0]);
+                        dragYRanges = viewXY.CurrentRanges(axis is AxisY ? new[] { axis } : new AxisXYBase[0]);
+                    }
                     return;
                 }
             }
@@ -163,6 +182,7 @@ namespace Arction.Wpf.SemibindableCharting
             dragAction = MouseButtonAction.None;
             dragXRanges = null;
             dragYRanges = null;
+            dragItem = null;
         }
 
         protected override void OnMouseWheel(MouseWheelEventArgs e)
@@ -203,6 +223,17 @@ namespace Arction.Wpf.SemibindableCharting
         public virtual bool IsMouseOver(int x, int y, bool useDIP = true)
         {
             return false;
+        }
+
+        // Whether a left press on the item drags it, and the drag by the mouse from one chart
+        // pixel to another.
+        internal virtual bool Draggable
+        {
+            get { return false; }
+        }
+
+        internal virtual void DragBy(Point from, Point to)
+        {
         }
 
         internal void RaiseMouseDown(MouseEventArgs e)

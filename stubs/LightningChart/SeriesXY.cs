@@ -241,6 +241,19 @@ namespace Arction.Wpf.SemibindableCharting.SeriesXY
             AxisY axis = YAxis();
             return Visible && axis != null && Math.Abs(axis.ValueToCoord(value) - y) <= 3;
         }
+
+        internal override bool Draggable
+        {
+            get { return MoveByMouse; }
+        }
+
+        internal override void DragBy(Point from, Point to)
+        {
+            AxisY axis = YAxis();
+            double a, b;
+            if (axis != null && axis.CoordToValue((float)from.Y, out a) && axis.CoordToValue((float)to.Y, out b))
+                Value += b - a;
+        }
     }
 
     public class LineCollection : SeriesBaseXY

@@ -1,15 +1,21 @@
 // Stand-in for the AvalonDock docking library: the window that shows a floating pane of a layout.
 // Closing it hides its window in the layout (the Hiding handlers decide); "Dock" puts it back
-// into the docking area.
+// into the docking area. A right click on its title opens the manager's window menu.
+using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using Xceed.Wpf.AvalonDock.Layout;
 
 namespace Xceed.Wpf.AvalonDock.Controls
 {
     public class LayoutFloatingWindowControl : Window
     {
+        private const int WM_NCRBUTTONDOWN = 0x00A4;
+        private const int WM_NCRBUTTONUP = 0x00A5;
+        private const int HTCAPTION = 2;
+
         private readonly LayoutFloatingWindow model;
         private readonly Border contentHost = new Border();
         private bool closingFromManager;
@@ -81,6 +87,25 @@ namespace Xceed.Wpf.AvalonDock.Controls
             if (closingByUser) return;
             closingFromManager = true;
             Close();
+        }
+
+        // A right press and release on the caption (HTCAPTION) open AnchorableContextMenu instead
+        // of the system menu.
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook((IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
+            {
+                LayoutRoot root = model.Root as LayoutRoot;
+                LayoutAnchorable shown = model.Pane.SelectedContent;
+                if ((msg == WM_NCRBUTTONDOWN || msg == WM_NCRBUTTONUP) && wParam.ToInt32() == HTCAPTION
+                    && root != null && root.Manager != null && root.Manager.AnchorableContextMenu != null && shown != null)
+                {
+                    if (msg == WM_NCRBUTTONUP) root.Manager.OpenAnchorableContextMenu(shown);
+                    handled = true;
+                }
+                return IntPtr.Zero;
+            });
         }
 
         protected override void OnClosing(CancelEventArgs e)
