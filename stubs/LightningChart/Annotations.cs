@@ -87,11 +87,8 @@ namespace Arction.Wpf.SemibindableCharting.Annotations
             }
             if (View == null || AssignXAxisIndex >= View.XAxes.Count || AssignYAxisIndex >= View.YAxes.Count)
                 return;
-            double a, b;
-            if (View.XAxes[AssignXAxisIndex].CoordToValue((float)from.X, out a) && View.XAxes[AssignXAxisIndex].CoordToValue((float)to.X, out b))
-                LocationAxisValues.X += b - a;
-            if (View.YAxes[AssignYAxisIndex].CoordToValue((float)from.Y, out a) && View.YAxes[AssignYAxisIndex].CoordToValue((float)to.Y, out b))
-                LocationAxisValues.Y += b - a;
+            LocationAxisValues.X += View.XAxes[AssignXAxisIndex].DragDelta(from.X, to.X);
+            LocationAxisValues.Y += View.YAxes[AssignYAxisIndex].DragDelta(from.Y, to.Y);
         }
     }
 

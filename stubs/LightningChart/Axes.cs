@@ -101,6 +101,13 @@ namespace Arction.Wpf.SemibindableCharting.Axes
             return true;
         }
 
+        // The value distance a drag from one pixel to another covers; 0 on an axis without pixels.
+        internal double DragDelta(double from, double to)
+        {
+            double a, b;
+            return CoordToValue((float)from, out a) && CoordToValue((float)to, out b) ? b - a : 0;
+        }
+
         // The pixel span of the axis in chart coordinates; vertical spans grow upwards.
         internal virtual void GetPixelSpan(out double start, out double length, out bool vertical)
         {

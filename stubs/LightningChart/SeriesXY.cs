@@ -250,9 +250,8 @@ namespace Arction.Wpf.SemibindableCharting.SeriesXY
         internal override void DragBy(Point from, Point to)
         {
             AxisY axis = YAxis();
-            double a, b;
-            if (axis != null && axis.CoordToValue((float)from.Y, out a) && axis.CoordToValue((float)to.Y, out b))
-                Value += b - a;
+            if (axis != null)
+                Value += axis.DragDelta(from.Y, to.Y);
         }
     }
 
