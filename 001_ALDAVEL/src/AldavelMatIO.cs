@@ -909,9 +909,9 @@ namespace ALDAVEL
 
                 if (VALUES != null)
                 {
-                    // Min and Max run over the whole accumulated list. The NaN separators go
-                    // through float comparison.
-                    Container.Minimum = Container.Values.Min();
+                    // Min and Max run over the whole accumulated list. The NaN separators are
+                    // left out of the minimum.
+                    Container.Minimum = Container.Values.Where(v => !float.IsNaN(v)).Min();
                     Container.Maximum = Container.Values.Max();
                 }
 
@@ -1171,15 +1171,15 @@ namespace ALDAVEL
 
 
         /// <summary>
-        /// Loads an ATLAS signal. It takes the first key that merely contains the container name,
-        /// so "speed" can match "speed2_t1" when that key comes first.
+        /// Loads an ATLAS signal. It takes the first key whose part before the last '_' equals the
+        /// container name.
         /// </summary>
         internal static void CSMatIO_ATLAS_LoadSignalFromData(BasicSignalContainer container, LayerInfo LAYER)
         {
             if (LAYER.DataFiles.Count == 0 || LAYER.DataFiles[0] == null || LAYER.DataFiles[0] as MatFile == null) return;
             var matfile = LAYER.DataFiles[0] as MatFile;
             var reader = matfile.CSMatIO_Reader;
-            string signalInfo = reader.Content.Keys.Where(x => x.Contains(container.Name)).FirstOrDefault();
+            string signalInfo = reader.Content.Keys.Where(x => x.StartsWith(container.Name) && x.LastIndexOf('_') == container.Name.Length).FirstOrDefault();
             if (!string.IsNullOrEmpty(signalInfo))
             {
                 // The time key is the last '_' part. The values key is the whole matched key.
@@ -1202,7 +1202,7 @@ namespace ALDAVEL
             if (LAYER.DataFiles.Count < fileindex || LAYER.DataFiles[fileindex] == null || LAYER.DataFiles[fileindex] as MatFile == null) return;
             var matfile = LAYER.DataFiles[fileindex] as MatFile;
             var reader = matfile.CSMatIO_Reader;
-            string signalInfo = reader.Content.Keys.Where(x => x.Contains(container.Name)).FirstOrDefault();
+            string signalInfo = reader.Content.Keys.Where(x => x.StartsWith(container.Name) && x.LastIndexOf('_') == container.Name.Length).FirstOrDefault();
             if (!string.IsNullOrEmpty(signalInfo))
             {
                 var SplitInfo = signalInfo.Split('_'); //0 = Name , 1= Time            
@@ -1446,7 +1446,7 @@ namespace ALDAVEL
                     Container.Values.AddRange(ConvertMLArrayToList(Y.AllFields[i + 2]));
                     if (Container.Values != null && Container.Values.Count() > 0)
                     {
-                        Container.Minimum = Container.Values.Min();
+                        Container.Minimum = Container.Values.Where(v => !float.IsNaN(v)).DefaultIfEmpty(float.NaN).Min();
                         Container.Maximum = Container.Values.Max();
                     }
                     break;
@@ -1493,7 +1493,7 @@ namespace ALDAVEL
         }
         /// <summary>
         /// This is the concatenation version. It uses this file's own index table from
-        /// HDF5_IndexTables[FileIndex].
+        /// HDF5_IndexTables (see HDF5_TableIndex).
         /// </summary>
         internal static void HDF5_DSpace_LoadSignal_Concat(BasicSignalContainer container, LayerInfo LAYER,int FileIndex)
         {
@@ -1501,13 +1501,13 @@ namespace ALDAVEL
             string file = LAYER.FilePaths[FileIndex];
 
             SignalDefinition sigDef = LAYER.SignalDefinitions.Where(x => (container.ID == x.ID)).FirstOrDefault();
-            var indexTable = LAYER.HDF5_IndexTables[FileIndex].Where(x => x.Item1 == container.ID).FirstOrDefault();
+            var indexTable = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].Where(x => x.Item1 == container.ID).FirstOrDefault();
             if (indexTable == null)
                 return;
             long DataIndex = indexTable.Item2;
             List<float[]> Times = Matio.HDF5_DSpace_getTime(file);
             List<int> xIndex = Matio.HDF5_DSpace_getXIndex(file);
-            int I = LAYER.HDF5_IndexTables[FileIndex].IndexOf(LAYER.HDF5_IndexTables[FileIndex].Where(x => x.Item1 == container.ID).FirstOrDefault());
+            int I = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].IndexOf(LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].Where(x => x.Item1 == container.ID).FirstOrDefault());
             float[] values = Matio.HDF5_DSpace_getData(file, I);
 
             List<float> Timestamps = Times[xIndex[I]-1].ToList();
@@ -1531,7 +1531,13 @@ namespace ALDAVEL
 
         #region HDF5 Helper
 
-
+        /// <summary>
+        /// Position in HDF5_IndexTables of the file at FileIndex; only v7.3 files add a table.
+        /// </summary>
+        private static int HDF5_TableIndex(LayerInfo LAYER, int FileIndex)
+        {
+            return LAYER.DataFiles.Take(FileIndex).Count(x => x is MatFile && (x as MatFile).MatFileVersion > 7.2);
+        }
 
         /// <summary>
         /// Opens the given file; if the first attempt fails it tries once more.
@@ -2242,7 +2248,7 @@ namespace ALDAVEL
             if (LAYER.SignalDefinitions.Where(x => x.ID == container.ID).FirstOrDefault() == null)
                 return; // invalid ID
             AldavelMatIO Matio = new AldavelMatIO();
-            if (LAYER.FileVersion > 7.2)
+            if ((LAYER.DataFiles[FileIndex] as MatFile).MatFileVersion > 7.2)
             {
                 float[] time = null;
                 float[] values = null;
@@ -2255,7 +2261,7 @@ namespace ALDAVEL
                 long[] dataSetRefArray = Matio.HDF5_getDataSetContent<long>(dataSetRefArrayID);
                 long[] DeltaXArray = Matio.HDF5_getDataSetContent<long>(DeltaXArrayID);
 
-                int i = LAYER.HDF5_IndexTables[FileIndex].IndexOf(LAYER.HDF5_IndexTables[FileIndex].Where(x => x.Item1 == container.ID).FirstOrDefault());
+                int i = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].IndexOf(LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].Where(x => x.Item1 == container.ID).FirstOrDefault());
                 long SigID = H5O.open_by_addr(fileId, (ulong)DeltaXArray[i]);
                 long dataId = H5O.open_by_addr(fileId, (ulong)dataSetRefArray[i]);
 
@@ -2661,13 +2667,13 @@ namespace ALDAVEL
             try
             {
                 AldavelMatIO Matio = new AldavelMatIO();
-                if (LAYER.FileVersion > 7.2 && LAYER.StructureType == Model.StructureTypes.Concat)
+                if ((LAYER.DataFiles[fileIndex] as MatFile).MatFileVersion > 7.2 && LAYER.StructureType == Model.StructureTypes.Concat)
                 {
                     float[] time = null;
                     float[] values = null;
                     string name = "";
                     long fileId = H5F.open(LAYER.FilePaths[fileIndex], 0, 0);
-                    var TimeTuple = LAYER.HDF5_IndexTables[fileIndex].Where(x => TimeNames.Contains(x.Item1.Split('#')[1])).FirstOrDefault();
+                    var TimeTuple = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, fileIndex)].Where(x => TimeNames.Contains(x.Item1.Split('#')[1])).FirstOrDefault();
                     if (TimeTuple != null)
                     {
                         name = TimeTuple.Item1.Split('#')[1];
