@@ -2347,7 +2347,7 @@ namespace ALDAVEL
                 // unchanged and the path is remembered.
                 if (model.Pages.Items.Count > 0) (model.Pages.Items.GetItemAt(0) as TabItem).IsSelected = true;
                 model.hasLayoutChanged = false;
-                model.Workbook.NotifyEnumChanged();
+                model.Workbook?.NotifyEnumChanged();
                 model.LastLayoutName = path;
             }
 
@@ -2585,9 +2585,9 @@ namespace ALDAVEL
                 if (Directory.Exists(LayoutPath))
                 {
                     bool isDemoVersion = false; 
-                    // Every file in the folder counts as a page here, and the 5-character cut
-                    // below assumes ".page" names.
-                    int amountOfPagesInLayout = Directory.GetFiles(LayoutPath).Count();
+                    // Only ".page" files count as pages here, and the 5-character cut
+                    // below strips that extension.
+                    int amountOfPagesInLayout = Directory.GetFiles(LayoutPath).Where(x => Path.GetFileName(x).Contains(".page")).Count();
                     DirectoryInfo dir = new DirectoryInfo(LayoutPath);
                     int[] indexes = new int[amountOfPagesInLayout];
                     if (amountOfPagesInLayout < 1)
@@ -2627,7 +2627,7 @@ namespace ALDAVEL
                     for (int i = 0; i < amountOfPagesInLayout; i++)
                     {
                         (model.Pages.Items[i] as TabItem).IsSelected = true;
-                        string name = dir.GetFiles()[i].Name.Substring(0, dir.GetFiles()[i].Name.Length - 5);
+                        string name = dir.GetFiles().Where(x => x.Name.Contains(".page")).ToList()[i].Name.Substring(0, dir.GetFiles().Where(x => x.Name.Contains(".page")).ToList()[i].Name.Length - 5);
                         ((model.Pages.SelectedItem as TabItem).Header as ContentControl).Content = name;
                         ALDAVEL.Objects.LayoutManager.LoadLayoutPage(LayoutPath + "\\" + name + ".page",isDemoVersion);
                         if (model.CurrentLayout == null) return;
@@ -2744,7 +2744,7 @@ namespace ALDAVEL
             // Converts the data cursor into video 1 time. A negative result means the cursor is
             // before the start of that video.
             float PlayerCursorPosition = model.LayerInfos[0].ConvertToVideoTime(model.cursorPosition);
-            float PlayerCursorPosition2 = model.LayerInfos[0].ConvertToVideoTime(model.cursorPosition);
+            float PlayerCursorPosition2 = model.LayerInfos[1].ConvertToVideoTime(model.cursorPosition);
             if (0 <= PlayerCursorPosition)
             {
                 Model.Player.play(1);
@@ -3370,13 +3370,12 @@ namespace ALDAVEL
                         model.mainWindow.ShortcutWindow = null;
                     };
 
-                    System.Drawing.Rectangle resolution = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
                     info.Title = "Keybindings";
                     info.Height = 800;
                     info.Width = 600;
                     // Centres the fixed 600x800 window on the primary screen.
-                    info.Left = (resolution.Width / 2) - 300;
-                    info.Top = (resolution.Height / 2) - 400;
+                    info.Left = (SystemParameters.PrimaryScreenWidth / 2) - 300;
+                    info.Top = (SystemParameters.PrimaryScreenHeight / 2) - 400;
 
                     System.Windows.Controls.Image image = new System.Windows.Controls.Image();
                     System.Windows.Controls.ScrollViewer viewer = new System.Windows.Controls.ScrollViewer();
