@@ -172,7 +172,14 @@ namespace ALDAVEL.Custom_Windows
             //Loaded event ensures the dialog is actually visible and activated before we wait for workingTask
             window.Loaded += async (s, e) =>
             {
-                await workingTask;
+                try
+                {
+                    await workingTask;
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
                 // Keeps the dialog open 300 ms after the work ends, so the last reported value
                 // stays visible.
                 await Task.Delay(300);
