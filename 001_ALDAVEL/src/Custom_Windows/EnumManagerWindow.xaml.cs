@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Controls;
@@ -465,10 +466,9 @@ namespace ALDAVEL.Custom_Windows
                                         enumeration.Display = line.Split('(')[0];
                                         // For a line like "  Low(3)" the display is everything
                                         // before '(' (leading spaces kept: "  Low"). The value is
-                                        // taken from between '(' and the last character, which
-                                        // must be ')'. A trailing comma or comment makes
-                                        // float.Parse throw.
-                                        enumeration.Value = float.Parse((line.Substring(0, line.Count() - 1)).Split('(')[1]);
+                                        // taken from between '(' and the following ')', and is
+                                        // read with the invariant culture.
+                                        enumeration.Value = float.Parse(line.Split('(')[1].Split(')')[0], CultureInfo.InvariantCulture);
                                         enumCategory.Entries.Add(enumeration);
                                     }
                                 }
@@ -484,15 +484,21 @@ namespace ALDAVEL.Custom_Windows
                             bool foundEnum = false;
                             while ((line = file.ReadLine()) != null)
                             {
-                                // A line containing '}' closes the cell array. It still holds one
-                                // last value/label pair and is parsed before the loop stops, so
-                                // the format expects "}" on the same line as the final entry.
+                                // A line containing '}' closes the cell array. It holds the last
+                                // value/label pairs, if any, and is parsed before the loop stops;
+                                // a one-line cell goes through here too.
                                 if (line.Contains('}'))
                                 {
-                                    Enumeration enumeration = new();
-                                    enumeration.Value = float.Parse(line.Split(',')[0]);
-                                    enumeration.Display = line.Split('\'')[1];
-                                    enumCategory.Entries.Add(enumeration);
+                                    foreach (string entry in line.Substring(line.IndexOf('{') + 1).Split('}')[0].Split(';'))
+                                    {
+                                        if (entry.Contains(','))
+                                        {
+                                            Enumeration enumeration = new();
+                                            enumeration.Value = float.Parse(entry.Split(',')[0], CultureInfo.InvariantCulture);
+                                            enumeration.Display = entry.Split('\'')[1];
+                                            enumCategory.Entries.Add(enumeration);
+                                        }
+                                    }
                                     foundEnum = false;
                                     break;
                                 }
@@ -501,11 +507,11 @@ namespace ALDAVEL.Custom_Windows
                                 {
                                     foundEnum = true;
                                     Enumeration enumeration = new();
-                                    // Substring(12) skips the 12 characters of "enumCell = {",
-                                    // which assumes the text begins at column 0. The first entry
-                                    // then sits on that same line, for example "enumCell =
+                                    // The substring starts after the 12 characters of
+                                    // "enumCell = {", wherever it sits in the line. The first entry
+                                    // sits on that same line, for example "enumCell =
                                     // {0,'Off';" gives 0 and "Off".
-                                    enumeration.Value = float.Parse(line.Substring(12).Split(',')[0]);
+                                    enumeration.Value = float.Parse(line.Substring(line.IndexOf("enumCell = {") + 12).Split(',')[0], CultureInfo.InvariantCulture);
                                     enumeration.Display = line.Split('\'')[1];
                                     enumCategory.Entries.Add(enumeration);
                                 }
@@ -518,7 +524,7 @@ namespace ALDAVEL.Custom_Windows
                                     {
                                         Enumeration enumeration = new();
                                         enumeration.Display = line.Split('\'')[1];
-                                        enumeration.Value = float.Parse(line.Split(',')[0]);
+                                        enumeration.Value = float.Parse(line.Split(',')[0], CultureInfo.InvariantCulture);
                                         enumCategory.Entries.Add(enumeration);
                                     }
                                 }
@@ -866,13 +872,13 @@ namespace ALDAVEL.Custom_Windows
                                 {
                                     SignalNode m = (Attribution_EnumList.SelectedItem as CategoryViewItem).AssignedSignals
                                             .Where(x => x.Name == e.Node.Parent.Name).FirstOrDefault();
-                                    if(m != null) { m.Children.Remove(e.Node); }
+                                    if(m != null) { m.Children.Remove(m.Children.Where(x => x.ID == e.Node.ID).FirstOrDefault()); }
                                 }
                                 else
-                                    (Attribution_EnumList.SelectedItem as CategoryViewItem).AssignedSignals.Remove(e.Node.Parent);
+                                    (Attribution_EnumList.SelectedItem as CategoryViewItem).AssignedSignals.Remove((Attribution_EnumList.SelectedItem as CategoryViewItem).AssignedSignals.Where(x => x.Name == e.Node.Parent.Name).FirstOrDefault());
                             }
                             else
-                                (Attribution_EnumList.SelectedItem as CategoryViewItem).AssignedSignals.Remove(e.Node);
+                                (Attribution_EnumList.SelectedItem as CategoryViewItem).AssignedSignals.Remove((Attribution_EnumList.SelectedItem as CategoryViewItem).AssignedSignals.Where(x => x.ID == e.Node.ID).FirstOrDefault());
                             Attribution_SelectedSignals.RemoveNode(e.Node);
                         }
                         break;
@@ -911,13 +917,16 @@ namespace ALDAVEL.Custom_Windows
                             }
                             else
                             {
-                                // A grouped signal with no group node yet adds a copy of the whole
-                                // parent group, which brings all of the parent's current children
-                                // with it, not just the clicked one.
+                                // A grouped signal with no group node yet adds a new group node
+                                // that holds only a copy of the clicked signal.
                                 if (e.Node.Parent == null && !nodeItemHasParentGroup && item.AssignedSignals.Where(x => x.ID == e.Node.ID).Count() == 0)
                                     item.AssignedSignals.Add(e.Node.NodeCopy());
                                 else if (nodeItemHasParentGroup)
-                                    item.AssignedSignals.Add(e.Node.Parent.NodeCopy());
+                                {
+                                    SignalNode group = new SignalNode() { Name = e.Node.Parent.Name, NodeType = SignalNode.NodeTypes.Group };
+                                    group.AddSubNode(e.Node.NodeCopy());
+                                    item.AssignedSignals.Add(group);
+                                }
                             }
                         }
                         break;
