@@ -76,11 +76,6 @@ namespace ALDAVEL.Custom_Windows
             }
             else
             {
-                // A layer that is not yet live data has its loaded data cleared before it becomes
-                // a live channel. This matches the warning shown in InitializeByLayer.
-                if (!CurrentLayer.IsLiveData)
-                    CurrentLayer.ClearLayer();
-
                 if ((CurrentLayer.CAN_Man == null))
                     CurrentLayer.CAN_Man = TempCANMan;
                 else
@@ -143,6 +138,11 @@ namespace ALDAVEL.Custom_Windows
                     Message.ShowDialog();
                     return;
                 }
+                // A layer that is not yet live data has its loaded data cleared before it becomes
+                // a live channel. This matches the warning shown in InitializeByLayer.
+                if (!CurrentLayer.IsLiveData)
+                    CurrentLayer.ClearLayer();
+
                 // Interface and baud rate are set, and the DBC files handed over, before
                 // InitializeBasicComponents and GoLive run.
                 CAN.SetInterface();
@@ -150,6 +150,7 @@ namespace ALDAVEL.Custom_Windows
 
                 // ToList passes a snapshot, so later Add, Remove or Clear in this window do not
                 // change what the manager holds until Apply.
+                CAN.DBC_Files.Clear();
                 CAN.AddDBCs(DBC_Files.ToList());
 
                 CAN.InitializeBasicComponents();
