@@ -91,8 +91,7 @@ namespace ALDAVEL.Custom_Windows
             try
             {
                 SourceList.ClearList();
-                // The layer number handed to hasSourcesInLayer is the position in ActiveLayerInfo
-                // plus one, so the order of that list decides which virtual channels match.
+                // The layer number handed to hasSourcesInLayer is the layer's own Number.
                 for (int i = 0; i < model.ActiveLayerInfo.Count; i++) //-- gather signals from all layer info, not just secondary layers
                 {
                     foreach (SignalDefinition def in model.ActiveLayerInfo[i].SignalDefinitions)
@@ -106,7 +105,7 @@ namespace ALDAVEL.Custom_Windows
                     // as a bare SignalDefinition carrying only the flag and the name.
                     foreach(VCDefinition VCDef in model.VirtualChannel_Definitions)
                     {
-                        if (VCDef.hasSourcesInLayer(i + 1))
+                        if (VCDef.hasSourcesInLayer(model.ActiveLayerInfo[i].Number))
                         {
                             SignalDefinition sig = new SignalDefinition();
                             sig.IsVirtualChannel = true;
@@ -149,9 +148,12 @@ namespace ALDAVEL.Custom_Windows
                     // Every layer is searched, with no early exit on a match.
                     foreach (LayerInfo info in model.ActiveLayerInfo)
                     {
-                        foundDefinition = info.SignalDefinitions.Where(x => x.ID == id).FirstOrDefault();
-                        if (foundDefinition != null)
+                        SignalDefinition match = info.SignalDefinitions.Where(x => x.ID == id).FirstOrDefault();
+                        if (match != null)
+                        {
+                            foundDefinition = match;
                             found = true;
+                        }
                     }
 
                     if (found)
