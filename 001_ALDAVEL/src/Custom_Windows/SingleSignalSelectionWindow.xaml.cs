@@ -74,8 +74,7 @@ namespace ALDAVEL.Custom_Windows
             try
             {
                 SignalList.ClearList();
-                // The layer number passed to hasSourcesInLayer is the position in ActiveLayerInfo
-                // plus one.
+                // The layer number passed to hasSourcesInLayer is the layer's own Number.
                 for (int i = 0; i < model.ActiveLayerInfo.Count; i++) //-- gather signals from all layer info, not just secondary layers
                 {
                     foreach (SignalDefinition def in model.ActiveLayerInfo[i].SignalDefinitions)
@@ -85,7 +84,7 @@ namespace ALDAVEL.Custom_Windows
                     }
                     foreach(VCDefinition VCdef in model.VirtualChannel_Definitions)
                     {
-                        if(VCdef.hasSourcesInLayer(i+1))
+                        if(VCdef.hasSourcesInLayer(model.ActiveLayerInfo[i].Number))
                         {
                             SignalDefinition sig = new SignalDefinition();
                             sig.IsVirtualChannel = true;
