@@ -318,15 +318,24 @@ namespace ALDAVEL
             int LastPercent = 0;
             String lines = "";
 
-            this.start = Int32.Parse(this.start_Box.Text);
-            // values is expected to exceed start here, as the preview enforces, so the header
-            // becomes FormattedLines[0].
-            this.values = Int32.Parse(this.values_Box.Text);
+            try
+            {
+                this.start = Int32.Parse(this.start_Box.Text);
+                // values is expected to exceed start here, as the preview enforces, so the header
+                // becomes FormattedLines[0].
+                this.values = Int32.Parse(this.values_Box.Text);
 
-            if (end_Box.Text == "INF")
-                end = int.MaxValue;
-            else
-                end = Int32.Parse(end_Box.Text);
+                if (end_Box.Text == "INF")
+                    end = int.MaxValue;
+                else
+                    end = Int32.Parse(end_Box.Text);
+            }
+            catch (Exception)
+            {
+                this.ok_button.Background = Brushes.Red;
+                this.Model.mainWindow.SpeedTestEnd();
+                return;
+            }
 
             double[] temp = null;
 
@@ -533,11 +542,10 @@ namespace ALDAVEL
                                                         if (timestampString != "")
                                                         {                                                           
                                                             // This format uses a lower threshold, 10000.
-                                                            // starttime is shared by all columns. On row 1 each
-                                                            // column's own value replaces it before use, so
-                                                            // later rows are offset by the last such value on
-                                                            // row 1.
-                                                            if (i == 1 && float.Parse(FormattedLines[i][j].Replace(',', '.').Replace(':', '.'), new CultureInfo("en")) > 10000)
+                                                            // starttime is shared by all columns and is taken
+                                                            // from the first such value on row 1, so signals
+                                                            // keep their offsets to one another.
+                                                            if (i == 1 && starttime == 0 && float.Parse(FormattedLines[i][j].Replace(',', '.').Replace(':', '.'), new CultureInfo("en")) > 10000)
                                                             {
                                                                 starttime = double.Parse(FormattedLines[i][j].Replace(',', '.').Replace(':', '.'), new CultureInfo("en"));
 
@@ -563,6 +571,7 @@ namespace ALDAVEL
                                                     catch (Exception ex)
                                                     {
                                                         Console.WriteLine(ex.Message);
+                                                        corrupted = true;
                                                     }
 
 
@@ -580,7 +589,7 @@ namespace ALDAVEL
                                                         }
                                                         else if (FormattedLines[i][j] != "" && !FormattedLines[i][j].Contains("#"))
                                                         {
-                                                            SignalContainers[j / 2].Values.Add(float.Parse(FormattedLines[i][j]));
+                                                            SignalContainers[j / 2].Values.Add(float.Parse(FormattedLines[i][j].Replace(',', '.'), CultureInfo.InvariantCulture));
                                                         }
                                                         else
                                                         {
@@ -606,7 +615,7 @@ namespace ALDAVEL
                     }
                     catch (Exception ex)
                     {
-
+                        FormattedLines.Clear();
                     }
                 }
                 return 0;
@@ -615,9 +624,9 @@ namespace ALDAVEL
             {
                 if (!PCANExport)
                 {
-                    // Same acceptance rule as the preview. The layer is cleared only after it
-                    // passes.
-                    if (FormattedLines[0].Length == FormattedLines[1].Length && FormattedLines[0].Length > 1 && delimiter[0] != "")
+                    // Same acceptance rule as the preview, plus a time vector. The layer is cleared
+                    // only after it passes.
+                    if (FormattedLines[0].Length == FormattedLines[1].Length && FormattedLines[0].Length > 1 && delimiter[0] != "" && temp != null)
                     {
                         // The previous content of the layer is discarded before the new signals
                         // are added.
@@ -650,7 +659,7 @@ namespace ALDAVEL
                                         container.Name = Signalname;
                                         // If two signals share a name, IndexOf returns the first,
                                         // so both get the first one's values.
-                                        container.Values = Array.ConvertAll<string, float>(SignalValues[SignalNames.IndexOf(Signalname)], x => float.Parse(x.Replace(',', '.'))).ToList();
+                                        container.Values = Array.ConvertAll<string, float>(SignalValues[SignalNames.IndexOf(Signalname)], x => float.Parse(x.Replace(',', '.'), CultureInfo.InvariantCulture)).ToList();
                                         container.TimeStamps = TimeVector;
 
                                         LAYER.AddBasicSignalContainer(container);
@@ -695,7 +704,7 @@ namespace ALDAVEL
                             foreach (BasicSignalContainer container in SignalContainers)
                             {
                                 LAYER.AddSignalValueContainer(container);
-                                max = container.TimeStamps.Count();
+                                max = Math.Max(max, container.TimeStamps.Count());
                             }
 
                             LAYER.MaxTimeIndexes.Add(max);
