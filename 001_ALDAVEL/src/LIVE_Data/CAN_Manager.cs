@@ -112,6 +112,7 @@ namespace ALDAVEL.LIVE_Data
     public List<Measurement> m_MeasList = new List<Measurement>();
 
     private DispatcherTimer UpdateTimer = new DispatcherTimer();
+    private EventHandler m_TickHandler;
     private bool m_Reading = false;
     public bool Reading
     {
@@ -327,8 +328,9 @@ namespace ALDAVEL.LIVE_Data
       }
      
       
-      //Handler for updating the data
-      UpdateTimer.Tick += new EventHandler((object s, EventArgs e) =>
+      //Handler for updating the data; each call replaces the previous one
+      UpdateTimer.Tick -= m_TickHandler;
+      m_TickHandler = new EventHandler((object s, EventArgs e) =>
       {
         if (CAN_Interface == null) return;
 
@@ -353,6 +355,7 @@ namespace ALDAVEL.LIVE_Data
           Controller.LogError("ERROR in CAN_Manager.UpdateTimer.Tick \n" + ex.Message);
         }
       });
+      UpdateTimer.Tick += m_TickHandler;
     }
 
     /// <summary>
@@ -757,8 +760,12 @@ namespace ALDAVEL.LIVE_Data
 
         System.IO.File.WriteAllLines(filename, lines);
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        Controller.LogError("ERROR in CAN_Manager.LogTrace \n" + ex.Message);
+        var f2 = new CustomMessageBox("ERROR in CAN_Manager.LogTrace.\n" + ex.Message, MessageBoxImage.Error)
+        { Owner = Application.Current.MainWindow };
+        f2.ShowDialog();
       }
     }
   }
