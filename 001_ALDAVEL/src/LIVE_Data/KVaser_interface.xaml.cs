@@ -382,8 +382,9 @@ namespace ALDAVEL.LIVE_Data
         /// <param name="msg">KVaser can message object</param>
         public void SendMessage(KVaserCanMsg msg)
         {
-            // Writes to handle 0, not IfDesc.handle, and ignores the returned status.
-            Canlib.canWrite(0, msg.ID, msg.DATA, msg.DLC, msg.FLAGS);
+            // Writes to IfDesc.handle and reports the returned status.
+            Canlib.canStatus stat = Canlib.canWrite(IfDesc.handle, msg.ID, msg.DATA, msg.DLC, msg.FLAGS);
+            CheckStatus("Write", stat);
         }
 
         /// <summary>
