@@ -176,6 +176,16 @@ namespace ALDAVEL.LIVE_Data
 
 
             TPCANStatus result = PCANBasic.ReadFD(this.m_PcanHandle, out CANMsg, out CANTimeStamp);
+            if (result != TPCANStatus.PCAN_ERROR_QRCVEMPTY)
+            {
+                CANMsg.Timestamp = DateTime.Now;
+                ReceivedMessages.Add(CANMsg);
+                TPCANTimestamp splitTime = new TPCANTimestamp();
+                splitTime.millis = (uint)(CANTimeStamp / 1000);
+                splitTime.millis_overflow = (ushort)((CANTimeStamp / 1000) >> 32);
+                splitTime.micros = (ushort)(CANTimeStamp % 1000);
+                ProcessData(CANMsg, splitTime);
+            }
 
             return result;
         }
@@ -187,7 +197,7 @@ namespace ALDAVEL.LIVE_Data
             // microseconds: millis wraps into millis_overflow every 2^32 ms, so each overflow adds
             // 0x100000000 * 1000 µs. The integer division by 1000 drops sub-millisecond parts, so
             // millis=2500, micros=300, overflow=0 gives 2500300 / 1000 = 2500 ms.
-            TimeSpan CANTime = TimeSpan.FromMilliseconds((Int64)(time.micros + 1000 * time.millis + 0x100000000 * 1000 * time.millis_overflow) / 1000);
+            TimeSpan CANTime = TimeSpan.FromMilliseconds((Int64)(time.micros + 1000L * time.millis + 0x100000000 * 1000 * time.millis_overflow) / 1000);
             return CANTime;
         }
 
