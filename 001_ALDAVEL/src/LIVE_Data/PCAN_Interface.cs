@@ -456,7 +456,7 @@ namespace ALDAVEL.LIVE_Data
         {
             // Adapter time in microseconds is micros + 1000·millis + 2^32·1000·millis_overflow,
             // then divided by 1000 to milliseconds.
-            TimeSpan timeSpan = TimeSpan.FromMilliseconds((time.micros + 1000 * time.millis + (ulong)0x100000000 * 1000 * time.millis_overflow) / 1000);
+            TimeSpan timeSpan = TimeSpan.FromMilliseconds((time.micros + (ulong)1000 * time.millis + (ulong)0x100000000 * 1000 * time.millis_overflow) / 1000);
 
             return timeSpan;
         }
