@@ -105,6 +105,7 @@ namespace ALDAVEL.LIVE_Data
         }
 
         private DispatcherTimer UpdateTimer = new DispatcherTimer();
+        private EventHandler m_TickHandler;
         public event UpdateSignalsHandler UpdateSignals;
         public class UpdateSignalsEventArgs : EventArgs
         {
@@ -602,6 +603,10 @@ namespace ALDAVEL.LIVE_Data
                     MessageBox.Show(GetFormattedError(stsResult));
             }
 
+            // Sets the reading flag.
+            //
+            Reading = true;
+
             // starts the Read-Thread
             //
             {
@@ -611,12 +616,9 @@ namespace ALDAVEL.LIVE_Data
                 m_ReadThread.Start();
             }
 
-            // Sets the reading flag.
-            //
-            Reading = true;
-
-            // Each call adds another Tick handler to the same timer.
-            UpdateTimer.Tick += (Sender, EArgs) =>
+            // Each call replaces the Tick handler of the timer.
+            UpdateTimer.Tick -= m_TickHandler;
+            m_TickHandler = (Sender, EArgs) =>
             {
                 // Check for status of receive buffer
                 this.CAN_Status = PCANBasic.GetStatus(m_PcanHandle);
@@ -728,6 +730,7 @@ namespace ALDAVEL.LIVE_Data
                 // event is raised without a null check.
                 UpdateSignals(this, new UpdateSignalsEventArgs(ValuesUpdate));
             };
+            UpdateTimer.Tick += m_TickHandler;
             UpdateTimer.Interval = TimeSpan.FromMilliseconds(100);
             UpdateTimer.Start();
 
