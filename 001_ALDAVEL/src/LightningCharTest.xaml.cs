@@ -133,8 +133,8 @@ namespace ALDAVEL
                                             TimeStamps = container.TimeStamps;
                                         }
 
-                                        // This lookup matches by title only, not by layer tag.
-                                        line = xy.PointLineSeries.Where(x => x.Title.Text == signal.Name).FirstOrDefault();
+                                        // This lookup matches by title and by layer tag.
+                                        line = xy.PointLineSeries.Where(x => x.Title.Text == signal.Name && x.Tag.ToString() == signal.Layer.ToString()).FirstOrDefault();
                                         if (line == null)
                                         {
                                             if (signal.Values == null)
@@ -166,10 +166,10 @@ namespace ALDAVEL
                                         if (def != null && con == null)
                                         {
                                             LAYER.LoadSignalFromLayer(def.ID);
-                                            // The same definition object is cast again after
-                                            // loading, so con is set only if that object is a
-                                            // container.
-                                            con = def as BasicSignalContainer;
+                                            // The definition is looked up again after loading,
+                                            // so con is set only if the layer now holds a
+                                            // container for it.
+                                            con = LAYER.SignalDefinitions.Where(x => x.ID == def.ID).FirstOrDefault() as BasicSignalContainer;
                                         }
 
                                         // A virtual channel is plotted only when it has a
