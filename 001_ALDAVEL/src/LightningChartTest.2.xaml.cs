@@ -486,15 +486,15 @@ namespace ALDAVEL
 
                                 // Stepping right mirrors the left case. An exact hit on the cursor
                                 // time takes the next sample, and this needs index + 1 to be
-                                // inside the vector. Otherwise the sample at index is the
-                                // candidate.
+                                // inside the vector. Otherwise the next sample after the cursor
+                                // is the candidate; a signal that ends at the cursor gives none.
                                 if (TimeVector[index] == cursorTimeRight && (TimeVector.Length > index + 1))
                                 {
-                                    if((potNewCursorTimeRight == double.NegativeInfinity) || TimeVector[index] < potNewCursorTimeRight) potNewCursorTimeRight = TimeVector[index + 1];
+                                    if((potNewCursorTimeRight == double.NegativeInfinity) || TimeVector[index + 1] < potNewCursorTimeRight) potNewCursorTimeRight = TimeVector[index + 1];
                                 }
-                                else
+                                else if (TimeVector[index] != cursorTimeRight)
                                 {
-                                    if ((potNewCursorTimeRight == double.NegativeInfinity) || TimeVector[index] < potNewCursorTimeRight) potNewCursorTimeRight = TimeVector[index];
+                                    if ((potNewCursorTimeRight == double.NegativeInfinity) || TimeVector[index + 1] < potNewCursorTimeRight) potNewCursorTimeRight = TimeVector[index + 1];
                                 }
                             }
                         }
