@@ -622,8 +622,8 @@ namespace ALDAVEL
                         xy.YAxes[i].SetRange(xy.YAxes[i].RangeRevertMinimum, xy.YAxes[i].RangeRevertMaximum);
                     }
                     ManageYAxisGrid();
-                    _chart.EndUpdate();
-                } catch(Exception e) { string f = e.Message; Controller.LogError("Error Appeared in ResetGraph of Plotwindow :\n" + e.Message); };//set y back
+                } catch(Exception e) { string f = e.Message; Controller.LogError("Error Appeared in ResetGraph of Plotwindow :\n" + e.Message); }//set y back
+                finally { _chart.EndUpdate(); }
             }
             else
             {
