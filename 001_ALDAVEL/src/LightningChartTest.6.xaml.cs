@@ -207,7 +207,7 @@ namespace ALDAVEL
                     // While no time data has been found, xMax - xMin is negative and the offset is
                     // clamped to 0.
                     float offset = (xMax - xMin) / 1000f;
-                    if (offset < 0) offset = 0;
+                    if (offset < 0 || float.IsInfinity(offset)) offset = 0;
                     // With no usable time data xMin is not below xMax, so the range falls back to
                     // unbounded.
                     if (xMin < xMax)
@@ -591,11 +591,17 @@ namespace ALDAVEL
 
                 // Graph parameters are synced before hiding and ranging, so those steps work on
                 // the rebuilt series and axes.
-                SynchGraphParameter();
-                triggerHide(listEnd); // fade off Signals which needs to hide after plotting
-                CheckXRange();
-                AutoSetLegendSize();
-                if (this.IsVisible) _chart.EndUpdate();
+                try
+                {
+                    SynchGraphParameter();
+                    triggerHide(listEnd); // fade off Signals which needs to hide after plotting
+                    CheckXRange();
+                    AutoSetLegendSize();
+                }
+                finally
+                {
+                    if (this.IsVisible) _chart.EndUpdate();
+                }
                 ApplyDefaultGridVisibilities();
 
             }
