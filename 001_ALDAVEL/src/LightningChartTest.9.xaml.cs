@@ -630,7 +630,7 @@ namespace ALDAVEL
             System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
 
 
-            this.XAxis.MajorGrid.Visible = DefaultGridVisibility_Y switch 
+            this.XAxis.MajorGrid.Visible = DefaultGridVisibility_X switch 
             {
                 BoolState.TRUE => true,
                 BoolState.FALSE => false,
