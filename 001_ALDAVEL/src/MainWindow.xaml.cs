@@ -553,18 +553,21 @@ namespace ALDAVEL
 
 
                         Model.Player = null;
-                        if (System.Windows.Forms.Screen.AllScreens.Count() == 1)
+                        this.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            this.WindowState = System.Windows.WindowState.Maximized;
-                        }
-                        Prev_Frame_Button.Visibility = System.Windows.Visibility.Hidden;
-                        Stop_Button.Visibility = System.Windows.Visibility.Hidden;
-                        Play_Button.Visibility = System.Windows.Visibility.Hidden;
-                        Next_Frame_Button.Visibility = System.Windows.Visibility.Hidden;
-                        Mute_Button.Visibility = System.Windows.Visibility.Hidden;
-                        Open_Video_File_Button.Visibility = System.Windows.Visibility.Hidden;
-                        V2DOffset_Button.Visibility = System.Windows.Visibility.Hidden;
-                        PlayerSpeed_Box.Visibility = System.Windows.Visibility.Hidden;
+                            if (System.Windows.Forms.Screen.AllScreens.Count() == 1)
+                            {
+                                this.WindowState = System.Windows.WindowState.Maximized;
+                            }
+                            Prev_Frame_Button.Visibility = System.Windows.Visibility.Hidden;
+                            Stop_Button.Visibility = System.Windows.Visibility.Hidden;
+                            Play_Button.Visibility = System.Windows.Visibility.Hidden;
+                            Next_Frame_Button.Visibility = System.Windows.Visibility.Hidden;
+                            Mute_Button.Visibility = System.Windows.Visibility.Hidden;
+                            Open_Video_File_Button.Visibility = System.Windows.Visibility.Hidden;
+                            V2DOffset_Button.Visibility = System.Windows.Visibility.Hidden;
+                            PlayerSpeed_Box.Visibility = System.Windows.Visibility.Hidden;
+                        }));
 
                     };
                     Model.Player.setBackground(1);
@@ -584,17 +587,18 @@ namespace ALDAVEL
                     Model.Player.setRedline(model.LimiterSpeedV1, 1);
                     Model.Player.setRedline(model.LimiterSpeedV2, 2);
 
-                    if (System.Windows.Forms.Screen.AllScreens.Count() == 1)
-                    {
-                        this.WindowState = System.Windows.WindowState.Normal;
-                        this.Left = 0;
-                        this.Top = 0;
-                        this.Height = System.Windows.SystemParameters.WorkArea.Height;
-                        this.Width = System.Windows.SystemParameters.WorkArea.Width - Model.Player.Width;
-                    }
+                    double playerWidth = Model.Player.Width;
 
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        if (System.Windows.Forms.Screen.AllScreens.Count() == 1)
+                        {
+                            this.WindowState = System.Windows.WindowState.Normal;
+                            this.Left = 0;
+                            this.Top = 0;
+                            this.Height = System.Windows.SystemParameters.WorkArea.Height;
+                            this.Width = System.Windows.SystemParameters.WorkArea.Width - playerWidth;
+                        }
                         Prev_Frame_Button.Visibility = System.Windows.Visibility.Visible;
                         Stop_Button.Visibility = System.Windows.Visibility.Visible;
                         Play_Button.Visibility = System.Windows.Visibility.Visible;
