@@ -69,7 +69,7 @@ namespace ALDAVEL
                 }
                 for (int i = 0; i < value.Length; i++)
                 {
-                    if (!Regex.IsMatch("^?[0123456789-]?$", value[i].ToString()))
+                    if (!Regex.IsMatch(value[i].ToString(), "^[0123456789-]$"))
                     {
                         temp = false;
                     }
@@ -160,7 +160,7 @@ namespace ALDAVEL
                 temp = true;
                 for (int i = 0; i < value.Length; i++)
                 {
-                    if (!Regex.IsMatch("^[0]*[.]+[0]*$", value[i].ToString()))
+                    if (!Regex.IsMatch(value, "^[0]*[.]?[0]*$"))
                     {
                         temp = false;
                     }
@@ -737,7 +737,7 @@ namespace ALDAVEL
                     {
                             // Same inclusive window as the maximum. Take stops at the array end,
                             // so an overlong range is cut off rather than failing.
-                            float minTemp1 = Values.Skip(this.MinRangeIndex).Take(length + 1).ToArray().Min();
+                            float minTemp1 = Values.Skip(this.MinRangeIndex).Take(length + 1).Where(v => !float.IsNaN(v)).DefaultIfEmpty(float.NaN).Min();
 
                         if (minTemp1 != float.PositiveInfinity)
                             return minTemp1.ToString(this.Format);
