@@ -64,6 +64,7 @@ namespace ALDAVEL.Objects
                 // MatFileWriter writes the file as soon as it is constructed, so no further call
                 // is needed.
                 MatFileWriter bla = new MatFileWriter(Path, FileData, false);
+                Sucess = true;
             }
             catch (Exception ex)
             {
@@ -140,6 +141,7 @@ namespace ALDAVEL.Objects
                     AddGroupToFileData(FileData, group, BasicSignals, index_Min, index_Max);
                 }
                 MatFileWriter bla = new MatFileWriter(Path, FileData, false);
+                Sucess = true;
             }
             catch (Exception ex)
             {
@@ -268,6 +270,7 @@ namespace ALDAVEL.Objects
                     LAYER.AddSignalValueContainer(signal);
 
                 }
+                sucess = true;
 
 
             }
@@ -631,11 +634,11 @@ namespace ALDAVEL.Objects
                                               NEW.Name = Names[i];
                                               NEW.TimeStamps = NewTimeVectors[BlockNr].ToList<float>();
 
-                                              // float.Parse uses the current culture and throws on
+                                              // float.Parse reads the invariant culture and throws on
                                               // a null cell, so a block with fewer value rows than
                                               // trace_size ends the whole load through the outer
                                               // catch.
-                                              NEW.Values = Array.ConvertAll(SignalValues[i], x => float.Parse(x)).ToList<float>();
+                                              NEW.Values = Array.ConvertAll(SignalValues[i], x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToList<float>();
 
                                               LAYER.AddBasicSignalContainer(NEW);
                                           }
@@ -682,7 +685,7 @@ namespace ALDAVEL.Objects
                                           // Check if there is a line with time and signal values.
                                           if (valueCounter < valueSize)
                                           {
-                                              NewTimeVectors[BlockNr][valueCounter] = System.Convert.ToSingle(LineElements[1]);
+                                              NewTimeVectors[BlockNr][valueCounter] = System.Convert.ToSingle(LineElements[1], System.Globalization.CultureInfo.InvariantCulture);
                                           }
 
                                           for (int i = 2; i < LineElements.Length; i++)
@@ -707,7 +710,7 @@ namespace ALDAVEL.Objects
                                   NEW.Name = Names[i];
                                   NEW.TimeStamps = NewTimeVectors[BlockNr].ToList<float>();
 
-                                  NEW.Values = Array.ConvertAll(SignalValues[i], x => float.Parse(x)).ToList<float>();
+                                  NEW.Values = Array.ConvertAll(SignalValues[i], x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToList<float>();
 
                                   LAYER.AddBasicSignalContainer(NEW);
                               }
@@ -734,6 +737,9 @@ namespace ALDAVEL.Objects
             }
             catch (Exception ex)
             {
+                Controller.LogError("Error in IOManager Load_DSpace_CSV:\n " + ex.Message);
+                LAYER.ClearLayer();
+                LAYER.BusyLoadingFile = false;
             }
         }
 
