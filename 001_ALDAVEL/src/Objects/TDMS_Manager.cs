@@ -177,9 +177,9 @@ namespace ALDAVEL.Objects
 
                
 
-                // Always reads from the first file added to the layer, whichever file the
-                // definition came from.
-                using (var file = new NationalInstruments.Tdms.File(LAYER.FilePaths[0]))
+                // Reads from the first file added to the layer that holds the definition's group
+                // and channel.
+                using (var file = new NationalInstruments.Tdms.File(FindChannelFile(LAYER, s.SourceGroup, s.Name)))
                 {
                     file.Open();
 
@@ -236,6 +236,21 @@ namespace ALDAVEL.Objects
             {
                 Controller.LogError("ERROR in TDMS.Manager ReadChannel :\n" + ex.Message);
             }
+        }
+
+        private static string FindChannelFile(LayerInfo LAYER, string groupName, string channelName)
+        {
+            foreach (var candidate in LAYER.FilePaths)
+            {
+                using (var f = new NationalInstruments.Tdms.File(candidate))
+                {
+                    f.Open();
+                    Group grp;
+                    if (f.Groups.TryGetValue(groupName, out grp) && grp.Channels.ContainsKey(channelName))
+                        return candidate;
+                }
+            }
+            return LAYER.FilePaths[0];
         }
 
 
