@@ -444,8 +444,8 @@ namespace ALDAVEL
             model.PlayerSpeedUnit = SpeedUnit_Box.SelectedValue.ToString();
             // The selected value is one of the ints from the speed array, turned into text and
             // parsed back.
-            model.PlayerMaxEngineSpeedV1 = int.Parse(MaxEngineSpeedV1_Box.SelectedValue.ToString());
-            model.PlayerMaxEngineSpeedV2 = int.Parse(MaxEngineSpeedV2_Box.SelectedValue.ToString());
+            if (MaxEngineSpeedV1_Box.SelectedValue != null) model.PlayerMaxEngineSpeedV1 = int.Parse(MaxEngineSpeedV1_Box.SelectedValue.ToString());
+            if (MaxEngineSpeedV2_Box.SelectedValue != null) model.PlayerMaxEngineSpeedV2 = int.Parse(MaxEngineSpeedV2_Box.SelectedValue.ToString());
             // Limiter and G-sensor values that are not integers are ignored, and the model keeps
             // its old value.
             try
@@ -759,7 +759,7 @@ namespace ALDAVEL
             // every signal button must be named "<signal>V<digit>_Box". For "GearV2_Box" the last
             // five characters are "2_Box", and their first character gives layer 2.
             int layer = Int32.Parse((((sender as Button).Name).Substring((sender as Button).Name.Length - 5)).First().ToString() ?? "");
-            string defaultVal = null;
+            string defaultVal = "off";
             SingleSignalSelectionWindow selectionWindow = new SingleSignalSelectionWindow() { Owner = this };
             SignalDefinition chosenDefinition = selectionWindow.ShowDialog(model, layer);
             // The layer is found by its Number property, not by its position in LayerInfos.
