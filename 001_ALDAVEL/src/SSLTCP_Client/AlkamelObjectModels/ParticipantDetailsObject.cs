@@ -48,9 +48,9 @@ namespace ALDAVEL.SSLTCP_Client.AlkamelObjectModels
                     {
                         foreach (KeyValuePair<string, object> prop in properties)
                         {
-                            // This break leaves the whole loop rather than skipping the key, so
-                            // every field after the first null value in this fragment is ignored.
-                            if (prop.Value == null)  break;
+                            // A null value skips only its key; the later fields in this fragment
+                            // are still applied.
+                            if (prop.Value == null)  continue;
                             Type datetype = prop.Value.GetType();
                            
                             switch (prop.Key)
