@@ -24,9 +24,8 @@ namespace ALDAVEL.SSLTCP_Client
                 {
                     if (values[key] == null)
                     {
-                        // Stops the whole scan at the first null value, so this and all later
-                        // properties are left out.
-                        break;
+                        // A null value has no runtime type; its key is skipped and the scan goes on.
+                        continue;
                     }
                     Type t = values[key].GetType();
                     _props.Add(key, t);
