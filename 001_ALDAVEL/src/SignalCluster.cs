@@ -287,7 +287,7 @@ namespace ALDAVEL
 					 m_newDistrib = false;
 
 				for (int i = 0; i < value.Length; i++)
-					if (!Regex.IsMatch("^?[0123456789-]?$", value[i].ToString()))
+					if (!Regex.IsMatch(value[i].ToString(), "^[0123456789-]$"))
 						m_newDistrib = false;
 
 				if (m_newDistrib)
@@ -345,7 +345,7 @@ namespace ALDAVEL
 			{
 				bool m_HasCorrectFormat = true;
 				for (int i = 0; i < value.Length; i++)
-					if (!Regex.IsMatch("^[0]*[.]+[0]*$", value[i].ToString()))
+					if (!Regex.IsMatch(value, "^[0]*[.]?[0]*$"))
 						m_HasCorrectFormat = false;
 				
 				if (m_HasCorrectFormat)
@@ -516,6 +516,7 @@ namespace ALDAVEL
 			// MemberwiseClone also carries over the PropertyChanged handlers and the Brush and
 			// Textdeco references.
 			cluster = this.MemberwiseClone() as SignalCluster;
+			cluster.Signals = (MySignal[])Signals.Clone();
 			for (int i = 0; i < cluster.Signals.Count(); i++)
 			{
 				if (cluster.Signals[i] != null)
