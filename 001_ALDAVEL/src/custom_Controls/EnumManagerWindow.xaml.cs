@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -706,13 +707,11 @@ namespace ALDAVEL.custom_Controls
                                     {
                                         Enumeration enumeration = new Enumeration();
                                         // Display is everything before '(' and is not trimmed.
-                                        // Value is the text after '(' once the last character is
-                                        // removed. Example: "    Off(0)" gives Display "    Off"
-                                        // and Value 0. float.Parse uses the current culture and
-                                        // throws on text it cannot read, which ends the whole
-                                        // import.
+                                        // Value is the text between '(' and the following ')',
+                                        // read with the invariant culture. Example: "    Off(0)"
+                                        // gives Display "    Off" and Value 0.
                                         enumeration.Display = line.Split('(')[0];
-                                        enumeration.Value = float.Parse(line.Substring(0, line.Count() - 1).Split('(')[1]);
+                                        enumeration.Value = float.Parse(line.Split('(')[1].Split(')')[0], CultureInfo.InvariantCulture);
                                         enumcat.Entries.Add(enumeration);
                                     }
                                     else
@@ -732,17 +731,23 @@ namespace ALDAVEL.custom_Controls
                             bool startcollect = false;
                             while ((line = f.ReadLine()) != null)
                             {
-                                // A line containing '}' is taken as the last entry and ends
+                                // A line containing '}' holds the last entries, if any, and ends
                                 // reading. This test comes before the "enumCell = {" test, so a
                                 // one-line cell goes through here.
                                 if (line.Contains("}"))
                                 {
-                                    Enumeration lastEnumeration = new Enumeration();
-                                    lastEnumeration.Value = float.Parse(line.Split(',')[0]);
-                                    // Display is the text between the first pair of single quotes.
-                                    // Value is the text before the first comma.
-                                    lastEnumeration.Display = line.Split('\'')[1];
-                                    enumcat.Entries.Add(lastEnumeration);
+                                    foreach (string entry in line.Substring(line.IndexOf('{') + 1).Split('}')[0].Split(';'))
+                                    {
+                                        if (entry.Contains(","))
+                                        {
+                                            Enumeration lastEnumeration = new Enumeration();
+                                            lastEnumeration.Value = float.Parse(entry.Split(',')[0], CultureInfo.InvariantCulture);
+                                            // Display is the text between the first pair of single quotes.
+                                            // Value is the text before the first comma.
+                                            lastEnumeration.Display = entry.Split('\'')[1];
+                                            enumcat.Entries.Add(lastEnumeration);
+                                        }
+                                    }
                                     startcollect = false;
                                     break;
                                 }
@@ -750,10 +755,10 @@ namespace ALDAVEL.custom_Controls
                                 {
                                     startcollect = true;
                                     Enumeration firstEnumeration = new Enumeration();
-                                    // Substring(12) skips the 12 characters of "enumCell = {" and
-                                    // assumes it starts the line. Example: "enumCell = {0, 'Off';"
+                                    // The substring starts after the 12 characters of "enumCell = {",
+                                    // wherever it sits in the line. Example: "enumCell = {0, 'Off';"
                                     // gives Value 0 and Display "Off".
-                                    firstEnumeration.Value = float.Parse(line.Substring(12).Split(',')[0]);
+                                    firstEnumeration.Value = float.Parse(line.Substring(line.IndexOf("enumCell = {") + 12).Split(',')[0], CultureInfo.InvariantCulture);
                                     firstEnumeration.Display = line.Split('\'')[1];
                                     enumcat.Entries.Add(firstEnumeration);
                                 }
@@ -763,7 +768,7 @@ namespace ALDAVEL.custom_Controls
                                     {
                                         Enumeration middleEnumeration = new Enumeration();
                                         middleEnumeration.Display = line.Split('\'')[1];
-                                        middleEnumeration.Value = float.Parse(line.Split(',')[0]);
+                                        middleEnumeration.Value = float.Parse(line.Split(',')[0], CultureInfo.InvariantCulture);
                                         enumcat.Entries.Add(middleEnumeration);
                                     }
                                     else
