@@ -228,7 +228,7 @@ namespace ALDAVEL.custom_Controls
                 {
                     ProgressValue = ((double)(i+1) / (double)Signals_To_Export.Count)*100.0;
                     myItem item = Signals_To_Export[i];
-                    if (item.Data.GetType() != typeof(MySignal) || (item.Data as MySignal).Values==null)
+                    if (item.Data == null || item.Data.GetType() != typeof(MySignal) || (item.Data as MySignal).Values==null)
                         if (item.Foreground == VCFontBrush)
                         {
                             item.Data = model.controller.CreateVCSignal(item.Name, Layer.Number - 1);
