@@ -728,7 +728,7 @@ namespace ALDAVEL.custom_Controls
                                         // Example: A B C D E, drag A,B over D (index 3): removal
                                         // gives C D E, B goes in at 2 (C D B E), then A at 2,
                                         // giving C D A B E.
-                                        Clusters.Insert(mouseoverPosIndex - (selectedClusters.Count - 1), selectedClusters[i]);
+                                        Clusters.Insert(Math.Max(0, mouseoverPosIndex - (selectedClusters.Count - 1)), selectedClusters[i]);
                                     }
                                     else
                                     {
