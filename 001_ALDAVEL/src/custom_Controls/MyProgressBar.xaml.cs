@@ -56,7 +56,6 @@ namespace ALDAVEL.custom_Controls
             DataContext = this;
             this.Text = Text;
             this.Value = Value;
-            System.Drawing.Rectangle resolution = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             if (Owner != null)
             {
                 Left = (Owner.Width / 2) - (this.Width / 2);
@@ -66,8 +65,8 @@ namespace ALDAVEL.custom_Controls
             {
                 // Centres on the primary screen. For example, width 1920 and Width 400 give Left =
                 // 960 - 200 = 760.
-                Left = (resolution.Width / 2) - ((this.Width)/ 2);
-                Top = (resolution.Height / 2) - ((this.Height) / 2);
+                Left = (SystemParameters.PrimaryScreenWidth / 2) - ((this.Width)/ 2);
+                Top = (SystemParameters.PrimaryScreenHeight / 2) - ((this.Height) / 2);
             }
             Closed += (s, e) => { IsEnabled = false; };
             // The requested visibility is applied after the position is set.
@@ -80,7 +79,6 @@ namespace ALDAVEL.custom_Controls
             DataContext = this;
             this.Text = Text;
             this.Value = Value;
-            System.Drawing.Rectangle resolution = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             if (Owner != null)
             {
                 Left = (Owner.Width / 2) - (this.Width / 2);
@@ -88,8 +86,8 @@ namespace ALDAVEL.custom_Controls
             }
             else
             {
-                Left = (resolution.Width / 2) - ((this.Width) / 2);
-                Top = (resolution.Height / 2) - ((this.Height) / 2);
+                Left = (SystemParameters.PrimaryScreenWidth / 2) - ((this.Width) / 2);
+                Top = (SystemParameters.PrimaryScreenHeight / 2) - ((this.Height) / 2);
             }
             Closed += (s, e) => { IsEnabled = false; };
         }
