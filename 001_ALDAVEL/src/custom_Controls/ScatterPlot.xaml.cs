@@ -593,14 +593,12 @@ namespace ALDAVEL.custom_Controls
                     if (series.SeriesEventMarkers.Count > 0)
                     {
                         var marker = series.SeriesEventMarkers[0];
-                        // The series tag is zero-based while layer numbers begin at 1, hence the
-                        // +1.
-                        var layer = model.LayerInfos.FirstOrDefault(x => x.Number == int.Parse(series.Tag.ToString()) + 1);
+                        // The series tag holds the position of the layer in ActiveLayerInfo.
+                        var layer = model.ActiveLayerInfo.ElementAtOrDefault(int.Parse(series.Tag.ToString()));
                         var index = model.ActiveLayerInfo.IndexOf(layer);
-                        // A layer with no entry for this tag gives null here and throws; that case
-                        // is caught below only by the outer loop ending, so tags must match
-                        // existing layers.
-                        if (layer.IsActive)
+                        // A tag with no matching active layer gives null here and the series is
+                        // skipped.
+                        if (layer != null && layer.IsActive)
                         {
                             try
                             {
@@ -1063,9 +1061,9 @@ namespace ALDAVEL.custom_Controls
                         if (!AlwaysFullRange && model.LCPlotWindows.Count > 0)
                         {
                             if ((model.PlotActualMin - layerDataInfo.TimeVectorOffset) > min)
-                                min = model.PlotActualMin;
+                                min = model.PlotActualMin - layerDataInfo.TimeVectorOffset;
                             if ((model.PlotActualMax - layerDataInfo.TimeVectorOffset) < max)
-                                max = model.PlotActualMax;
+                                max = model.PlotActualMax - layerDataInfo.TimeVectorOffset;
                         }
 
                         if (lessNumOfPoints == "X")
@@ -1082,6 +1080,11 @@ namespace ALDAVEL.custom_Controls
                         {
                             startIndex = model.controller.getTimeIndex(min, Yvector, false);
                             endIndex = model.controller.getTimeIndex(max, Yvector, false);
+                            if (model.isRefFlagOn)
+                            {
+                                markerStartIndex = model.controller.getTimeIndex(Math.Min(model.cursorPosition - layerDataInfo.TimeVectorOffset, model.RefCursorPosition - layerDataInfo.TimeVectorOffset), Yvector, false);
+                                markerEndIndex = model.controller.getTimeIndex(Math.Max(model.cursorPosition - layerDataInfo.TimeVectorOffset, model.RefCursorPosition - layerDataInfo.TimeVectorOffset), Yvector, false);
+                            }
                         }
 
                         // An empty or inverted window draws nothing, and the return also skips
