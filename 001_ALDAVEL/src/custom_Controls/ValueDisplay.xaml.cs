@@ -392,6 +392,7 @@ namespace ALDAVEL.custom_Controls
                 SignalCluster sourceCluster = model.controller.GetVCFromName(cluster.name);
                 for (int i = 0; i < cluster.Signals.Count(); i++)
                 {
+                    if (cluster.Signals[i] == null || sourceCluster.Signals[i] == null) continue;
                     if (cluster.Filter)
                     {
                         float cutOff = cluster.Signals[i].CutOffValue;
@@ -793,7 +794,8 @@ namespace ALDAVEL.custom_Controls
         /// </summary>
         public void AddVC(string ID, int dummy)
         {
-            SignalCluster cluster = model.controller.GetVCFromName(Name);
+            VCDefinition vc = model.VirtualChannel_Definitions.Where(x => x.ID == ID).FirstOrDefault();
+            SignalCluster cluster = vc != null ? model.controller.GetVCFromName(vc.Name) : null;
             SignalCluster oldCluster = model.controller.GetClusterFromID(ID);
             if (cluster == null)
                 return;
@@ -833,7 +835,7 @@ namespace ALDAVEL.custom_Controls
                             signal.DisplayColor = Controller.getLayerColor(signal.Layer);
                         }
                     }
-                    Signals[ClusterIndex].name = this.Name;
+                    Signals[ClusterIndex].name = cluster.name;
                     Signals[ClusterIndex].Signals[i] = signal;
                 }
                 else
@@ -1071,6 +1073,7 @@ namespace ALDAVEL.custom_Controls
         {
             SignalCluster ReturnCluster = new SignalCluster(model.ActiveLayerInfo.Count);
             ReturnCluster.name = cluster.name;
+            ReturnCluster.SourceGroup = cluster.SourceGroup;
             ReturnCluster.DisplayColor = cluster.DisplayColor;
             ReturnCluster.YAxisKey = cluster.YAxisKey;
             ReturnCluster.YAxisTier = cluster.YAxisTier;
@@ -1093,6 +1096,11 @@ namespace ALDAVEL.custom_Controls
             ReturnCluster.Filter = cluster.Filter;
             ReturnCluster.FilterParamChanged = cluster.FilterParamChanged;
             ReturnCluster.CutOffFrequency = cluster.CutOffFrequency;
+            ReturnCluster.IsVirtualChannel = cluster.IsVirtualChannel;
+            ReturnCluster.ShowPoints = cluster.ShowPoints;
+            ReturnCluster.SeriesType = cluster.SeriesType;
+            ReturnCluster.Textdeco = cluster.Textdeco;
+            ReturnCluster.AxisChanged = cluster.AxisChanged;
 
             int SignalsCount = cluster.Signals.Count();
             int RetClusterSigCount = ReturnCluster.Signals.Count();
@@ -1340,7 +1348,6 @@ namespace ALDAVEL.custom_Controls
                         mCluster.Unit = mClusterXML.Unit;
                         mCluster.Format = mClusterXML.Format;
                         mCluster.Visibility = true;
-                        if (!mClusterXML.Visibility) clusterToHide.Add(mCluster);
                         mCluster.ParallelMode = mClusterXML.ParallelMode;
                         // The saved virtual-channel flag overrides the one set by the lookup
                         // above.
@@ -1372,6 +1379,7 @@ namespace ALDAVEL.custom_Controls
                                 break;
                         }
                         AddMySignal(mCluster);
+                        if (!mClusterXML.Visibility) clusterToHide.Add(Signals.Where(x => x.name == mCluster.name).FirstOrDefault() ?? mCluster);
                     }
                 }
                 SynchGraphParameter();
@@ -1673,7 +1681,7 @@ namespace ALDAVEL.custom_Controls
                             }
                             // A signal first seen live is loaded from the layer and coloured by
                             // the same layer/cluster rule used elsewhere.
-                            MySignal currentGraphSignal = cluster.Signals.Where(x => x.Layer == LAYER.Number).FirstOrDefault();
+                            MySignal currentGraphSignal = cluster.Signals.Where(x => x != null && x.Layer == LAYER.Number).FirstOrDefault();
                             if (currentGraphSignal == null)
                             {
                                 currentGraphSignal = LAYER.LoadSignalFromLayer(cluster.ID);
