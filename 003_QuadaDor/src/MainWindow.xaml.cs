@@ -59,9 +59,8 @@ namespace QuadaDor
             // output.
             System.Diagnostics.PresentationTraceSources.DataBindingSource.Switch.Level = System.Diagnostics.SourceLevels.Critical;
             // FFME needs its FFmpeg folder set before any media element opens a file, so this runs
-            // before a source is set. The path is built from the current working directory, which
-            // need not be the executable's folder.
-            Unosquare.FFME.MediaElement.FFmpegDirectory = Directory.GetCurrentDirectory() + @"\ffmpeg";
+            // before a source is set. The path is built from the executable's folder.
+            Unosquare.FFME.MediaElement.FFmpegDirectory = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg");
 
             this.KeyDown += (s, e) =>
                 {
@@ -552,6 +551,8 @@ namespace QuadaDor
         // Dispose
         private void Window_Closed_1(object sender, EventArgs e)
         {
+            m_timerUpdateTimeCodeVideo1.Stop();
+            m_timerUpdateTimeCodeVideo2.Stop();
             // m_ViewModel is null when the close came through CloseApp; otherwise the view model
             // is disposed here.
             if(m_ViewModel != null)
@@ -1959,9 +1960,13 @@ namespace QuadaDor
             else if (player == 0)
             {
                 mediaPRINOVIO.Source = new Uri(source);
-                double totalseconds = mediaPRINOVIO.NaturalDuration.TimeSpan.TotalSeconds;
+                double totalseconds = mediaPRINOVIO.NaturalDuration.HasTimeSpan ? mediaPRINOVIO.NaturalDuration.TimeSpan.TotalSeconds : 0;
              
-                if (mediaPRINOVIO.NaturalDuration >= mediaPRINOVIO.Position)
+                if (!mediaPRINOVIO.NaturalDuration.HasTimeSpan)
+                {
+                    m_ViewModel.RemainingTime = "00:00:00:00:00";
+                }
+                else if (mediaPRINOVIO.NaturalDuration >= mediaPRINOVIO.Position)
                 {
                     m_ViewModel.RemainingTime = (mediaPRINOVIO.NaturalDuration.TimeSpan - mediaPRINOVIO.Position).ToString(@"dd\:hh\:mm\:ss\:ff");
                 }
