@@ -2816,8 +2816,8 @@ namespace QuadaDor
                 if (m_currentMedia1.NaturalDuration.HasTimeSpan)
                 {
                     // The range check is done in the second video's own time, i.e. after adding
-                    // VideoOffset. Only a strictly positive _newPos counts as in range.
-                    if (this.m_currentMedia1 != null && _newPos > TimeSpan.Zero && this.m_currentMedia1.NaturalDuration > _newPos + VideoOffset)
+                    // VideoOffset. Only a strictly positive _newPos + VideoOffset counts as in range.
+                    if (this.m_currentMedia1 != null && _newPos + VideoOffset > TimeSpan.Zero && this.m_currentMedia1.NaturalDuration > _newPos + VideoOffset)
                     {
                         if (this.m_currentMedia1.MediaState == MediaState.Play)
                             await Pause(2);
@@ -2826,13 +2826,14 @@ namespace QuadaDor
                     {
                         if (this.m_currentMedia1.MediaState == MediaState.Play)
                             await Pause(2);
-                        if (_newPos <= TimeSpan.Zero)
+                        if (_newPos + VideoOffset <= TimeSpan.Zero)
                             this.m_currentMedia1.Position = TimeSpan.Zero;
                         else
                             this.m_currentMedia1.Position = m_currentMedia1.NaturalDuration.TimeSpan - TimeSpan.FromMilliseconds(42);
+                        return;
                     }
                 }
-                // The final position is always _newPos + VideoOffset. For example, seeking to 10 s
+                // Unless clamped above, the final position is _newPos + VideoOffset. For example, seeking to 10 s
                 // with an offset of 1.5 s puts the second video at 11.5 s.
                 m_currentMedia1.Position = _newPos + VideoOffset;
             }
