@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using ALDAVEL.LIVE_Data;
+using canlibCLSNET;
 using Peak.Can.Basic;
 using Xunit;
 
@@ -76,6 +77,22 @@ namespace ALDAVEL.Tests
             Assert.Equal(1234.5f, coding.ExtractSignalValueFromCANMessage(frame, signals[2]));
             Assert.Equal(-3f, coding.ExtractSignalValueFromCANMessage(frame, signals[3]));
             Assert.Equal(0f, coding.ExtractSignalValueFromCANMessage(frame, signals[0]));
+        }
+
+        [Fact]
+        public void KvaserFrameIsSentOnTheChannelTheInterfaceOpened()
+        {
+            KVaser_interface kvaser = new KVaser_interface(null);
+            int other = Canlib.canOpenChannel(0, 0);
+            kvaser.SetInterface(new SelectedItem { index = 1 });
+            Canlib.canClose(other);
+
+            kvaser.SendMessage(new KVaser_interface.KVaserCanMsg { ID = 0x123, DATA = new byte[] { 7 }, DLC = 1 });
+            byte[] data = new byte[8];
+            Assert.Equal(Canlib.canStatus.canOK, Canlib.canReadWait(other + 1, out int id, data, out _, out _, out _, 0));
+            Canlib.canClose(other + 1);
+            Assert.Equal(0x123, id);
+            Assert.Equal(7, data[0]);
         }
     }
 }

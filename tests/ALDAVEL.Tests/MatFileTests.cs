@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Reflection;
 using csmatio.io;
+using csmatio.types;
 using ALDAVEL.LIVE_Data.Live_Data_Models;
 using ALDAVEL.Objects;
 using Xunit;
@@ -26,6 +28,38 @@ namespace ALDAVEL.Tests
             Assert.Equal(new List<float> { 0f, 0.1f, 0.2f, 0.3f, 0.4f }, torque.TimeStamps);
             Assert.Equal(-2.5f, torque.Minimum);
             Assert.Equal(4.25f, torque.Maximum);
+        }
+
+        [Fact]
+        public void ConcatenatedSignalMinimumLeavesOutTheFileSeparator()
+        {
+            LayerInfo layer = LayerWith("Data/default.mat");
+            layer.DataFiles.Add(LayerWith("Data/default.mat").DataFiles[0]);
+            layer.MaxTimeValues.AddRange(new float[] { 0.4f, 0.4f });
+            BasicSignalContainer torque = new BasicSignalContainer { Name = "Torque" };
+            AldavelMatIO.CSMatIO_Default_LoadSignalFromData_Concat(torque, layer, 0);
+            AldavelMatIO.CSMatIO_Default_LoadSignalFromData_Concat(torque, layer, 1);
+            Assert.Equal(11, torque.Values.Count);
+            Assert.Equal(-2.5f, torque.Minimum);
+        }
+
+        [Fact]
+        public void AtlasSignalTakesItsOwnKeyNotOneThatStartsWithItsName()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldavel_atlas_" + System.Guid.NewGuid().ToString("N") + ".mat");
+            new MatFileWriter(path, new List<MLArray>
+            {
+                new MLDouble("t1", new double[] { 0, 1 }, 2),
+                new MLDouble("speed2_t1", new double[] { 7, 8 }, 2),
+                new MLDouble("speed_t1", new double[] { 1, 2 }, 2),
+            }, false);
+            BasicSignalContainer speed = new BasicSignalContainer { Name = "speed" };
+            // internal: the program reaches it through IO_Manager, which needs WPF
+            typeof(AldavelMatIO).GetMethod("CSMatIO_ATLAS_LoadSignalFromData", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { speed, LayerWith(path) });
+            System.IO.File.Delete(path);
+            Assert.Equal(new List<float> { 1, 2 }, speed.Values);
+            Assert.Equal(new List<float> { 0, 1 }, speed.TimeStamps);
         }
 
         [Fact]
@@ -60,10 +94,10 @@ namespace ALDAVEL.Tests
             signals[0].SetSourceGroup("0x100");
             signals[1].SetSourceGroup("0x200");
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldavel_live_" + System.Guid.NewGuid().ToString("N") + ".mat");
-            IO_Manager.Export_LIVE_Data_WithGroups(signals, path, 0, 1);
+            Assert.True(IO_Manager.Export_LIVE_Data_WithGroups(signals, path, 0, 1));
 
             LayerInfo layer = new LayerInfo(new Model()) { Number = 1 };
-            IO_Manager.Import_LIVE_Data_File(layer, path);
+            Assert.True(IO_Manager.Import_LIVE_Data_File(layer, path));
             System.IO.File.Delete(path);
 
             Assert.Equal(Model.StructureTypes.ASCII_MultiRate, layer.StructureType);
