@@ -481,9 +481,9 @@ namespace ALDAVEL
                                                     else if (FormattedLines[i][j] != "" && !FormattedLines[i][j].Contains("#"))
                                                     {
                                                         float dummy = 0;
-                                                        var test = float.TryParse(FormattedLines[i][j], out dummy);
+                                                        var isNumber = float.TryParse(FormattedLines[i][j], out dummy);
 
-                                                        if (test)
+                                                        if (isNumber)
                                                             SignalValues[j - 1][i - 1] = FormattedLines[i][j];
                                                         else
                                                             SignalValues[j - 1][i - 1] = "NaN";

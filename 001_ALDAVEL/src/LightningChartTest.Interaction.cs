@@ -622,7 +622,7 @@ namespace ALDAVEL
                         xy.YAxes[i].SetRange(xy.YAxes[i].RangeRevertMinimum, xy.YAxes[i].RangeRevertMaximum);
                     }
                     ManageYAxisGrid();
-                } catch(Exception e) { string f = e.Message; Controller.LogError("Error Appeared in ResetGraph of Plotwindow :\n" + e.Message); }//set y back
+                } catch(Exception e) { Controller.LogError("Error Appeared in ResetGraph of Plotwindow :\n" + e.Message); }//set y back
                 finally { _chart.EndUpdate(); }
             }
             else

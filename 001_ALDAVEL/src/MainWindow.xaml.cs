@@ -369,9 +369,8 @@ namespace ALDAVEL
                 LL_WINDOW.ShowDialog();
             }
 
-            catch (Exception ex)
+            catch (Exception)
             {
-                string test = ex.Message;
             }
 
 
@@ -1312,8 +1311,6 @@ namespace ALDAVEL
                         FileInfo F = new FileInfo(fdlg.FileName);
                         model.DataFileName = info.Name;
                         string folder = path.Substring(0, path.Count() - model.DataFileName.Count());
-                        int test = fdlg.FilterIndex;
-                        string test2 = fdlg.Filter;
                         Mouse.SetCursor(Cursors.Wait);
 
                         if (!newMethod)

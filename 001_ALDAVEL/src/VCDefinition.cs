@@ -257,8 +257,7 @@ namespace ALDAVEL
                 v.CopyTo(totalFunctions, 0);
                 i.CopyTo(totalFunctions, v.Count());
                 t.CopyTo(totalFunctions, v.Count() + i.Count());
-                Expression test = new Expression(formula, totalFunctions);
-                return test.checkSyntax();
+                return new Expression(formula, totalFunctions).checkSyntax();
             }
         }
 

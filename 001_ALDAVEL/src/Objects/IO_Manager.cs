@@ -63,7 +63,7 @@ namespace ALDAVEL.Objects
 
                 // MatFileWriter writes the file as soon as it is constructed, so no further call
                 // is needed.
-                MatFileWriter bla = new MatFileWriter(Path, FileData, false);
+                new MatFileWriter(Path, FileData, false);
                 Sucess = true;
             }
             catch (Exception ex)
@@ -140,7 +140,7 @@ namespace ALDAVEL.Objects
 
                     AddGroupToFileData(FileData, group, BasicSignals, index_Min, index_Max);
                 }
-                MatFileWriter bla = new MatFileWriter(Path, FileData, false);
+                new MatFileWriter(Path, FileData, false);
                 Sucess = true;
             }
             catch (Exception ex)
@@ -294,8 +294,7 @@ namespace ALDAVEL.Objects
                 // catch stops the loop and only the signals read so far are returned.
                 foreach (MLArray SIGNAL_STRUCTURE in structure.AllFields)
                 {
-                    BasicSignalContainer bla = Read_BasicSignal_From_MatStruct(SIGNAL_STRUCTURE as MLStructure);
-                    Signals.Add(bla);
+                    Signals.Add(Read_BasicSignal_From_MatStruct(SIGNAL_STRUCTURE as MLStructure));
                 }
             }
             catch (Exception ex)
