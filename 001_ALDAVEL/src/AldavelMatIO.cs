@@ -1501,13 +1501,14 @@ namespace ALDAVEL
             string file = LAYER.FilePaths[FileIndex];
 
             SignalDefinition sigDef = LAYER.SignalDefinitions.Where(x => (container.ID == x.ID)).FirstOrDefault();
-            var indexTable = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].Where(x => x.Item1 == container.ID).FirstOrDefault();
+            var indexTables = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)];
+            var indexTable = indexTables.Where(x => x.Item1 == container.ID).FirstOrDefault();
             if (indexTable == null)
                 return;
             long DataIndex = indexTable.Item2;
             List<float[]> Times = Matio.HDF5_DSpace_getTime(file);
             List<int> xIndex = Matio.HDF5_DSpace_getXIndex(file);
-            int I = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].IndexOf(LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].Where(x => x.Item1 == container.ID).FirstOrDefault());
+            int I = indexTables.IndexOf(indexTable);
             float[] values = Matio.HDF5_DSpace_getData(file, I);
 
             List<float> Timestamps = Times[xIndex[I]-1].ToList();
@@ -1536,7 +1537,7 @@ namespace ALDAVEL
         /// </summary>
         private static int HDF5_TableIndex(LayerInfo LAYER, int FileIndex)
         {
-            return LAYER.DataFiles.Take(FileIndex).Count(x => x is MatFile && (x as MatFile).MatFileVersion > 7.2);
+            return LAYER.DataFiles.Take(FileIndex).Count(x => x is MatFile matFile && matFile.MatFileVersion > 7.2);
         }
 
         /// <summary>
@@ -2261,7 +2262,8 @@ namespace ALDAVEL
                 long[] dataSetRefArray = Matio.HDF5_getDataSetContent<long>(dataSetRefArrayID);
                 long[] DeltaXArray = Matio.HDF5_getDataSetContent<long>(DeltaXArrayID);
 
-                int i = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].IndexOf(LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)].Where(x => x.Item1 == container.ID).FirstOrDefault());
+                var indexTables = LAYER.HDF5_IndexTables[HDF5_TableIndex(LAYER, FileIndex)];
+                int i = indexTables.IndexOf(indexTables.Where(x => x.Item1 == container.ID).FirstOrDefault());
                 long SigID = H5O.open_by_addr(fileId, (ulong)DeltaXArray[i]);
                 long dataId = H5O.open_by_addr(fileId, (ulong)dataSetRefArray[i]);
 
