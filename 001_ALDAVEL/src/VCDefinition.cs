@@ -412,7 +412,8 @@ namespace ALDAVEL
                     ret = false;
                 }
 
-
+                // One source that fails decides the whole check, whatever the later sources give.
+                if (!ret) break;
 
 
             }
@@ -449,7 +450,7 @@ namespace ALDAVEL
                 if (l == null)
                     l = layer.SignalBuffer.Where(x => x.ID == id).FirstOrDefault();
 
-                VCDefinition v = model.VirtualChannel_Definitions.Where(x => x.ID == source).FirstOrDefault();
+                VCDefinition v = model.VirtualChannel_Definitions.Where(x => x.ID == id).FirstOrDefault();
                 if (l == null && v == null)
                 {
                     return false;
@@ -466,7 +467,7 @@ namespace ALDAVEL
                 else if (l != null && l.IsVirtualChannel)
                 {
 
-                    ret = false;
+                    return false;
                 }
             }
 
@@ -487,8 +488,8 @@ namespace ALDAVEL
 
         /// <summary>
         /// This returns false for a channel without sources, or when any source chain leads back to
-        /// a channel already visited, starting from this channel's own Name. Lookup at this level
-        /// matches SignalID, so a bare name matches a channel whose Group is empty or unset.
+        /// a channel already on that chain, starting from this channel's own Name. Lookup at this
+        /// level matches SignalID, so a bare name matches a channel whose Group is empty or unset.
         /// </summary>
         public bool checkSourceVCNames()
         {
@@ -508,7 +509,7 @@ namespace ALDAVEL
                     ret.Add(true);
                     continue;
                 }
-                bool b = model.VirtualChannel_Definitions.Where(x => x.SignalID == id).FirstOrDefault().CheckSourceVCNamesRec(IDs);
+                bool b = model.VirtualChannel_Definitions.Where(x => x.SignalID == id).FirstOrDefault().CheckSourceVCNamesRec(new List<string>(IDs));
                 ret.Add(b);
             }
             if (ret.Contains(false))
@@ -516,8 +517,9 @@ namespace ALDAVEL
             return true;
         }
         /// <summary>
-        /// Deeper levels match sources by Name rather than by SignalID. A computed source with no
-        /// sources of its own fails the check.
+        /// Deeper levels match sources by SignalID like the first level. Each source gets its own
+        /// copy of the path, so only a channel already on that path counts as a loop. A computed
+        /// source with no sources of its own fails the check.
         /// </summary>
         private bool CheckSourceVCNamesRec(List<string> IDs)
         {
@@ -534,13 +536,16 @@ namespace ALDAVEL
                 {
                     if (!IDs.Contains(source))
                     {
-                        if (model.VirtualChannel_Definitions.Where(x => x.Name == source).Count() == 0)
+                        string id = source;
+                        if (!id.Contains("#"))
+                            id = "#" + source;
+                        if (model.VirtualChannel_Definitions.Where(x => x.SignalID == id).Count() == 0)
                         {
                             ret.Add(true); continue;
                         }
                         else
                         {
-                            bool t = model.VirtualChannel_Definitions.Where(x => x.Name == source).FirstOrDefault().CheckSourceVCNamesRec(IDs);
+                            bool t = model.VirtualChannel_Definitions.Where(x => x.SignalID == id).FirstOrDefault().CheckSourceVCNamesRec(new List<string>(IDs));
                             ret.Add(t);
                         }
 

@@ -117,6 +117,39 @@ namespace ALDAVEL.Tests
             Assert.Equal(new List<float> { 11, 22 }, result.Values);
         }
 
+        private static VCDefinition Channel(Model model, string name, params string[] sources)
+        {
+            VCDefinition vc = new VCDefinition(model) { Name = name, Formula = "v1" };
+            foreach (string source in sources)
+                vc.Sources.Add(source);
+            model.VirtualChannel_Definitions.Add(vc);
+            return vc;
+        }
+
+        [Fact]
+        public void LayerCheckNeedsEverySourceAndStopsOnALoopButNotOnASharedSource()
+        {
+            Model model = new Model();
+            LayerInfo layer = new LayerInfo(model) { Number = 1 };
+            model.LayerInfos.Add(layer);
+            layer.AddBasicSignalContainer(Signal("speed", new float[] { 1, 2 }, new float[] { 0, 1 }));
+            layer.SignalDefinitions.Add(new SignalDefinition { Name = "ghost", IsVirtualChannel = true });
+
+            Channel(model, "a", "#b");
+            Assert.False(Channel(model, "b", "#a").hasSourcesInLayer(1));
+
+            Channel(model, "d", "#speed");
+            Channel(model, "l", "#d");
+            Channel(model, "r", "#d");
+            VCDefinition shared = Channel(model, "top", "#l", "#r");
+            Assert.True(shared.checkSourceVCNames());
+            Assert.True(shared.hasSourcesInLayer(1));
+
+            Assert.False(Channel(model, "missing", "#nothing", "#speed").hasSourcesInLayer(1));
+            Assert.False(Channel(model, "unresolved", "#ghost", "#speed").hasSourcesInLayer(layer));
+            Assert.True(Channel(model, "bare", "d").hasSourcesInLayer(layer));
+        }
+
         [Fact]
         public void SessionFileIsWrittenBesideTheDataFileAndReadBack()
         {
