@@ -359,6 +359,8 @@ namespace ALDAVEL
                             {
                                 VCDefinitionViewItem d = edit.ChannelSource.Where(x => x.Name == source).FirstOrDefault();
                                 res = d.hasSources;
+                                // A channel source without valid sources fails the whole check.
+                                if (!res) break;
                             }
                             else
                             {
@@ -421,9 +423,9 @@ namespace ALDAVEL
                 return vcd;
             }
 
-            public VCDefinition getCopy()
+            public VCDefinitionViewItem getCopy()
             {
-                return this.MemberwiseClone() as VCDefinition;
+                return this.MemberwiseClone() as VCDefinitionViewItem;
             }
 
             /*
@@ -434,8 +436,8 @@ namespace ALDAVEL
                 if (Sources.Count == 0)
                     return false;
                 List<bool> results = new List<bool>();
-                // Names is shared by the whole walk rather than kept per path, so a channel
-                // reached twice by any route is treated as a loop.
+                // Each source gets its own copy of the path, so only a channel already on that
+                // path is treated as a loop.
                 List<string> Names = new List<string>();
                 Names.Add(Name);
                 foreach (var source in Sources)
@@ -446,7 +448,7 @@ namespace ALDAVEL
                     }
                     else
                     {
-                        bool b = edit.ChannelSource.Where(x => x.Name == source).FirstOrDefault().CheckSourceVCNamesRec(Names);
+                        bool b = edit.ChannelSource.Where(x => x.Name == source).FirstOrDefault().CheckSourceVCNamesRec(new List<string>(Names));
                         results.Add(b);
                     }
                 }
@@ -482,7 +484,7 @@ namespace ALDAVEL
                         }
                         else
                         {
-                            bool b = edit.ChannelSource.Where(x => x.Name == source).FirstOrDefault().CheckSourceVCNamesRec(Names);
+                            bool b = edit.ChannelSource.Where(x => x.Name == source).FirstOrDefault().CheckSourceVCNamesRec(new List<string>(Names));
                             results.Add(b);
                         }
                     }

@@ -736,9 +736,9 @@ namespace ALDAVEL.CustomWindows
                 if (!HasDefinitionChanged) def.SetChannelUpToDate();
                 return def;
             }
-            public VCDefinition getCopy()
+            public VCDefinitionViewItem getCopy()
             {
-                return MemberwiseClone() as VCDefinition;
+                return MemberwiseClone() as VCDefinitionViewItem;
             }
 
             #region check sources
@@ -762,7 +762,7 @@ namespace ALDAVEL.CustomWindows
                     }
                     else
                     {
-                        bool isTreeClean = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault().CheckSourceVCNamesRec(recursionList);
+                        bool isTreeClean = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault().CheckSourceVCNamesRec(new List<string>(recursionList));
                         queryresult.Add(isTreeClean);
                     }
                 }
@@ -771,8 +771,8 @@ namespace ALDAVEL.CustomWindows
                 return true;
             }
             /// <summary>
-            /// Names is one list shared by all branches and is never trimmed. A channel reached
-            /// twice through different branches is therefore rejected the same way as a cycle.
+            /// Each source gets its own copy of Names, the path walked so far, so only a channel
+            /// already on that path is rejected as a cycle; one reached through two branches is not.
             /// </summary>
             private bool CheckSourceVCNamesRec(List<string> Names)
             {
@@ -791,7 +791,7 @@ namespace ALDAVEL.CustomWindows
                         else
                         {
                             Names.Add(ID);
-                            bool isTreeClean = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault().CheckSourceVCNamesRec(Names);
+                            bool isTreeClean = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault().CheckSourceVCNamesRec(new List<string>(Names));
                             queryresult.Add(isTreeClean);
                         }
                     else return false;
@@ -819,7 +819,7 @@ namespace ALDAVEL.CustomWindows
                     }
                     else
                     {
-                        bool isTreeClean = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault().CheckSourceVCIDsRec(recursionList);
+                        bool isTreeClean = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault().CheckSourceVCIDsRec(new List<string>(recursionList));
                         queryresult.Add(isTreeClean);
                     }
                 }
@@ -843,7 +843,7 @@ namespace ALDAVEL.CustomWindows
                         }
                         else
                         {
-                            bool isTreeClean = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault().CheckSourceVCIDsRec(IDs);
+                            bool isTreeClean = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault().CheckSourceVCIDsRec(new List<string>(IDs));
                             queryresult.Add(isTreeClean);
                         }
                     else return false;
@@ -1000,6 +1000,8 @@ namespace ALDAVEL.CustomWindows
                         {
                             VCDefinitionViewItem child = edit.ChannelSource.Where(x => x.ID == source).FirstOrDefault();
                             result = child.hasSources;
+                            // A channel source without valid sources fails the whole check.
+                            if (!result) break;
                         }
                         else if (!iAmJaChild && !noChildrenExist)
                         {
