@@ -13,7 +13,8 @@ namespace csmatio.types
         internal MLNumericArray(string name, int[] dims, int type, T[] values)
             : base(name, dims, type)
         {
-            Values = values;
+            // A copy, so a caller may go on changing its array after building this one.
+            Values = (T[])values.Clone();
         }
 
         internal static int[] ColumnDims(int length, int m)

@@ -153,8 +153,7 @@ namespace ALDAVEL.Custom_Windows
             ProgressbarText = "Loading Signals:";
 
             List<MySignal> IScannedSignals = new List<MySignal>();
-            // An exception while loading ends loading but not the export; the signals collected
-            // before it are still converted and written.
+            // An exception while loading stops the export before any file is written.
             try
             {
                 int counter = 0;
@@ -206,7 +205,11 @@ namespace ALDAVEL.Custom_Windows
                     IScannedSignals.Remove(ToRemoveSignals[i]);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Loading the signals failed: " + ex.Message);
+                return;
+            }
             List<MLArray> list = new List<MLArray>();
 
             // The point count is truncated, so the upper slider value itself never gets a point.
@@ -219,8 +222,8 @@ namespace ALDAVEL.Custom_Windows
                 return;
             }
             double[] TimeStamps = new double[DataPointCount];
-            // With StartAtZero the first stamp keeps its default 0.0, so the grid runs 0, 0.01,
-            // 0.02, ... and is sampled at those times rather than at the slider range.
+            // With StartAtZero the first stamp keeps its default 0.0, so the written Time runs 0,
+            // 0.01, 0.02, ...
             if (!StartAtZero) TimeStamps[0] = TimeSlider.LowerValue;
             // Each stamp adds LoggingRate to the one before it, so rounding error builds up over
             // long grids instead of being computed fresh as start + i * rate.
@@ -230,6 +233,10 @@ namespace ALDAVEL.Custom_Windows
             // With the row count set to the full length, csmatio stores Time as an N by 1 column.
             MLDouble Time = new MLDouble("Time", TimeStamps, TimeStamps.Length);
             list.Add(Time);
+            // Time keeps its copy of the stamps; the signals are sampled at the slider range.
+            if (StartAtZero)
+                for (int i = 0; i < TimeStamps.Length; i++)
+                    TimeStamps[i] += TimeSlider.LowerValue;
 
             for (int i = 0; i < IScannedSignals.Count; i++)
             {
