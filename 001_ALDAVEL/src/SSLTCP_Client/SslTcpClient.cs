@@ -540,10 +540,19 @@ namespace ALDAVEL.SSLTCP_Client
                                     }
                                     catch (Exception)
                                     {
-                                        // Stops the record loop so this and later records stay in
+                                        // A record already followed by CRLF is complete, so one
+                                        // that still fails is dropped instead of blocking the
+                                        // records after it.
+                                        if (readData.ToString().Contains(dataForEach + "\r\n"))
+                                        {
+                                            readData = readData.Replace(dataForEach + "\r\n", "");
+                                            break;
+                                        }
+                                        // Stops the record loop so this unfinished record stays in
                                         // readData until more bytes arrive.
                                         hasId = true;
-                                        string test = dataForEach.Split(new string[] { "::" }, StringSplitOptions.None)[1];
+                                        // A piece cut off before its "::" has no payload yet.
+                                        string test = dataForEach.Split(new string[] { "::" }, StringSplitOptions.None).Last();
                                         int size = test.Length;
 
                                         Interlocked.Exchange(ref m_Message, m_Message + "\n---Waiting for more Data---\nReadData.Length:" + size);
@@ -622,8 +631,9 @@ namespace ALDAVEL.SSLTCP_Client
             }
             catch (Exception e)
             {
-                // An exception here skips BeginRead, so the read loop ends and only this message
-                // records why.
+                // An exception here skips BeginRead, so the read loop ends: the client is marked
+                // not connected, which also stops the pings, and this message records why.
+                Interlocked.Exchange(ref m_Connected, 0);
                 Interlocked.Exchange(ref m_Message, m_Message + e.Message +"\n" + e.StackTrace);
             }
         }
