@@ -13,8 +13,7 @@ namespace csmatio.types
         internal MLNumericArray(string name, int[] dims, int type, T[] values)
             : base(name, dims, type)
         {
-            // A copy, so a caller may go on changing its array after building this one.
-            Values = (T[])values.Clone();
+            Values = values;
         }
 
         internal static int[] ColumnDims(int length, int m)
@@ -63,9 +62,10 @@ namespace csmatio.types
     {
         /// <summary>
         /// m rows, filled column after column from vals (m = vals.Length gives a column vector).
+        /// The values are copied, so the caller may go on changing its array.
         /// </summary>
         public MLDouble(string name, double[] vals, int m)
-            : base(name, ColumnDims(vals.Length, m), mxDOUBLE_CLASS, vals)
+            : base(name, ColumnDims(vals.Length, m), mxDOUBLE_CLASS, (double[])vals.Clone())
         {
         }
 
@@ -78,7 +78,7 @@ namespace csmatio.types
     public class MLSingle : MLNumericArray<float>
     {
         public MLSingle(string name, float[] vals, int m)
-            : base(name, ColumnDims(vals.Length, m), mxSINGLE_CLASS, vals)
+            : base(name, ColumnDims(vals.Length, m), mxSINGLE_CLASS, (float[])vals.Clone())
         {
         }
 
